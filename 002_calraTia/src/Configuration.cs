@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace calraTia
+{
+    /// <summary>
+    /// Třída pro konfiguraci.
+    /// </summary>
+    public class Configuration : IConfiguration
+    {
+        /// <summary>
+        /// Deprecated
+        /// </summary>
+        public string UCSfilePath;
+
+        /// <summary>
+        /// Uri proxy serveru.
+        /// </summary>
+        [System.Xml.Serialization.XmlElement("proxyAddress")]
+        public string ProxyUri;
+
+        /// <summary>
+        /// Port proxy serveru.
+        /// </summary>
+        [System.Xml.Serialization.XmlElement("proxyPort")]
+        public Nullable<int> ProxyPort;
+
+        /// <summary>
+        /// IP adresa serveru pro odesílání mailu.
+        /// </summary>
+        [System.Xml.Serialization.XmlElement("smtpAddress")]
+        public string SmtpAddress;
+
+        /// <summary>
+        /// Port serveru pro odesílání mailu.
+        /// </summary>
+        [System.Xml.Serialization.XmlElement("smtpPort")]
+        public Nullable<int> SmtpPort;
+
+        /// <summary>
+        /// Zda serializovat atribut {@link #ProxyPort}.
+        /// </summary>
+        /// <return>true pokud serializovat.</return>
+        public bool ShouldSerializeProxyPort() {
+            return this.ProxyPort.HasValue;
+        }
+
+        /// <summary>
+        /// Zda serializovat atribut {@link #SmtpPort}.
+        /// </summary>
+        /// <return>true pokud serializovat.</return>
+        public bool ShouldSerializeSmtpPort() {
+            return this.SmtpPort.HasValue;
+        }
+
+        public Configuration() {
+        }
+
+        public static Configuration Create() {
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            try {
+                string file = configPath(true);
+                doc.Load(file);
+            }
+            catch(Exception) {
+                XmlNode n = doc.CreateElement("vOKO:vOKOINI", "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+                doc.AppendChild(n);
+                if (!Directory.Exists(Configuration.configPath(false))) {
+                    Directory.CreateDirectory(Configuration.configPath(false));
+                }
+                doc.Save(Configuration.configPath(true));
+            }
+
+            return new Configuration();
+        }
+
+        public string getProxyAddress() {
+            return this.ProxyUri;
+        }
+
+        public void setProxyAddress(string proxyAddr) {
+            this.ProxyUri = proxyAddr;
+        }
+
+        public int getProxyPort() {
+            if (!this.ProxyPort.HasValue) {
+                return 0;
+            }
+            return this.ProxyPort.Value;
+        }
+
+        public void setProxyPort(int proxyPort) {
+            this.ProxyPort = proxyPort;
+        }
+
+        public int getDoNotShowBeforeSign() {
+            VokoRegistry registry = new VokoRegistry();
+            return registry.DoNotShowBeforeSign;
+        }
+
+        [Obsolete]
+        public string getUCSfilePath() {
+            return this.UCSfilePath;
+        }
+
+        [Obsolete]
+        public bool setUCSfilePath(string path) {
+            this.UCSfilePath = path;
+            return true;
+        }
+
+        public string getSMTPaddress() {
+            return this.SmtpAddress;
+        }
+
+        public int getSMTPport() {
+            if (!this.SmtpPort.HasValue) {
+                return 0;
+            }
+            return this.SmtpPort.Value;
+        }
+
+        public static string configPath(bool incl_file) {
+            string envVar      = @"%APPDATA%";
+            string defSettingsDir = string.Empty;
+            // jméno adresáře, kde je cesta k uživatelskému nastavení
+            defSettingsDir = Environment.ExpandEnvironmentVariables(envVar);
+            if (defSettingsDir == envVar) {
+                // no path...
+                defSettingsDir = Application.StartupPath;
+            } else {
+                defSettingsDir = defSettingsDir + @"\vOKO";
+            }
+            if (incl_file) {
+                defSettingsDir = defSettingsDir + @"\vOKO.xml";
+            }
+            return defSettingsDir;
+        }
+
+        public static string configPath(bool WithFile, string FileName) {
+            if(WithFile && FileName == null)
+            {
+                FileName = @"vOKO.xml";
+            }
+            else if(!WithFile)
+            {
+                FileName = null;
+            }
+            string envVar      = @"%APPDATA%";
+            string strUserXMLSettingsDoc = null;
+            // jméno adresáře, kde je cesta k uživatelskému nastavení
+            strUserXMLSettingsDoc = Environment.ExpandEnvironmentVariables(envVar);
+            if (strUserXMLSettingsDoc == envVar) {
+                // no path...
+                strUserXMLSettingsDoc = Application.StartupPath + @"\" + FileName;
+            } else {
+                strUserXMLSettingsDoc = strUserXMLSettingsDoc + @"\vOKO\" + FileName;
+            }
+            return strUserXMLSettingsDoc;
+        }
+    }
+}

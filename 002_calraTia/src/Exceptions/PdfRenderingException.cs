@@ -1,0 +1,14 @@
+using System;
+
+namespace calraTia.Exceptions
+{
+    /// <summary>
+    /// Carries only a message. No inner exception is kept.
+    /// </summary>
+    class PdfRenderingException : Exception
+    {
+        public PdfRenderingException(string message) : base(message)
+        {
+        }
+    }
+}
