@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using System.Xml.XPath;
 using System.IO;
+using System.Net.Mail;
 using System.Windows.Forms;
 
 namespace calraTia
@@ -675,6 +676,52 @@ namespace calraTia
             config.XsltType                   = xsltType;
             
             Response response = CreateQuery(config);
+            ErrCode = response.ExC;
+            ErrString = response.ExT;
+            return response.resp;
+        }
+
+        /// <summary>
+        /// Druhá komunikační metoda - vytvořený dotaz odešle mailem přes SMTP server z uživatelského nastavení.
+        /// </summary>
+        public string ComunicateMail(
+                    string MailTo, string MailFrom, string Subject, ref string srvInput, string srvCert, string processType, int srvAut, string uidPath,
+                    string Envelope, int appendIAA, string systemID, string secSign, bool secCrypt, bool regGUI, string ucsType,
+                    IWin32Window owner, string xsltType, string xsltPath, ref string ErrCode, ref string ErrString)
+        {
+            CommunicateConfiguration config = new CommunicateConfiguration();
+            config.SrvInput                   = srvInput;
+            config.SrvCert                    = srvCert;
+            config.ProcessTypeAsString        = processType;
+            config.SrvAut                     = srvAut;
+            config.UidPath                    = uidPath;
+            config.EnvelopeAsString           = Envelope;
+            config.AppendIAAAsString          = Convert.ToString(appendIAA);
+            config.SystemID                   = systemID;
+            config.SecSignAsString            = secSign;
+            config.SecCrypt                   = secCrypt;
+            config.RegGUI                     = regGUI;
+            config.UcsTypeAsString            = ucsType;
+            config.Owner                      = owner;
+            config.XsltPath                   = xsltPath;
+            config.XsltType                   = xsltType;
+
+            Response response;
+            try {
+                response = CreateQuery(config);
+                IConfiguration settings = Configuration.Create();
+                try {
+                    using (SmtpClient smtp = new SmtpClient(settings.getSMTPaddress(), settings.getSMTPport()))
+                    using (MailMessage mail = new MailMessage(MailFrom, MailTo, Subject, response.resp)) {
+                        smtp.Send(mail);
+                    }
+                } catch (Exception e) {
+                    throw new ResponseException("XMail001", null, e.Message);
+                }
+            } catch (ResponseException re) {
+                response = new Response(re);
+            }
+            srvInput = response.resp;
             ErrCode = response.ExC;
             ErrString = response.ExT;
             return response.resp;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
+using System.Xml.Serialization;
 
 namespace calraTia
 {
@@ -74,7 +75,8 @@ namespace calraTia
                 doc.Save(Configuration.configPath(true));
             }
 
-            return new Configuration();
+            XmlSerializer serializer = new XmlSerializer(typeof(Configuration), null, new Type[0], new XmlRootAttribute("vOKOINI"), "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+            return (Configuration)serializer.Deserialize(new XmlNodeReader(doc));
         }
 
         public string getProxyAddress() {
@@ -121,6 +123,21 @@ namespace calraTia
                 return 0;
             }
             return this.SmtpPort.Value;
+        }
+
+        [Obsolete]
+        public string getUIDKeyType() {
+            return null;
+        }
+
+        [Obsolete]
+        public string getAutoSavePath() {
+            return null;
+        }
+
+        [Obsolete]
+        public bool getUIDgenPaths(string systemID, ref string[,] systemPaths) {
+            return false;
         }
 
         public static string configPath(bool incl_file) {

@@ -126,7 +126,7 @@ namespace calraTia
             string location = null;
             _GetXmlParam(xmldoc, "duvodPodpisu", ref reason);
             _GetXmlParam(xmldoc, "mistoPodpisu", ref location);
-            var signerHashAlgorithm = (SigHashAlgorithm)(signatureHashAlgorithm.HasValue ? (int)signatureHashAlgorithm.Value : (int)SigHashAlgorithm.Sha256);
+            var signerHashAlgorithm = (SigHashAlgorithm)(signatureHashAlgorithm.HasValue ? (int)signatureHashAlgorithm.Value : (int)SigHashAlgorithm.SHA256);
 
             if (xmldoc.GetElementsByTagName("pdfInBase64", "Documents").Count < 1)
             {

@@ -1,7 +1,8 @@
+extern alias PortableBC;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using Org.BouncyCastle.Asn1;
-using Org.BouncyCastle.Asn1.X509;
+using PortableBC::Org.BouncyCastle.Asn1;
+using PortableBC::Org.BouncyCastle.Asn1.X509;
 using Pds.Crypto;
 using System;
 using System.Collections;
@@ -82,12 +83,12 @@ namespace calraTia
             outputFileB64 = null;
             try
             {
-                PdfSigner signer;
+                Pds.Crypto.PdfSigner signer;
                 if (profilesOverride != null)
                 {
                     // Only row 0 of the override is read, and no availability check is made for
                     // it.
-                    signer = new PdfSigner(serial, profilesOverride[0, 0], profilesOverride[0, 1], profilesOverride[0, 2]);
+                    signer = new Pds.Crypto.PdfSigner(serial, profilesOverride[0, 0], profilesOverride[0, 1], profilesOverride[0, 2]);
                 }
                 else
                 {
@@ -112,7 +113,7 @@ namespace calraTia
                     }
                     // With i == 0 and the warning already shown, signing goes on silently with
                     // null server, login and password.
-                    signer = new PdfSigner(serial, tsProfiles[i, 0], tsProfiles[i, 1], tsProfiles[i, 2]);
+                    signer = new Pds.Crypto.PdfSigner(serial, tsProfiles[i, 0], tsProfiles[i, 1], tsProfiles[i, 2]);
                 }
 
                 // nastavit hash alg. certifikátu a TSP serveru
@@ -120,10 +121,10 @@ namespace calraTia
                 signer.TimestampHashAlgorithm = timestampHashAlgorithm;
 
                 // nastavit callback pro kontrolu PDF/A1
-                signer.PreSignAction = delegate(PdfSigner sender, PdfReader reader, bool mustAppend) {
+                signer.PreSignAction = delegate(Pds.Crypto.PdfSigner sender, PdfReader reader, bool mustAppend) {
                     // Asks only when appending to a document that is already signed. Cancelling
                     // throws so that the whole signing run aborts from inside the callback.
-                    if (mustAppend && PdfSigner.IsPDFA(reader))
+                    if (mustAppend && Pds.Crypto.PdfSigner.IsPDFA(reader))
                     {
                         DialogResult result = MessageBox.Show("Dokument je typu PDF/A1 a už je podepsaný. Dalším podepsáním porušíte konformitu dokumentu." + Environment.NewLine +
                                                               "Přejete-li si přesto podepsat, pokračujte stisknutím tlačítka OK.", "Pozor", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
@@ -181,12 +182,12 @@ namespace calraTia
             /// <summary>
             /// implementace zviditelnění podpisu (konkrétní - předáno subclasses) 
             /// </summary>
-            protected abstract void SetSignatureAppearance(PdfSignatureAppearance sap, PdfSigner.ModifySignatureAppearanceArgs parameters);
+            protected abstract void SetSignatureAppearance(PdfSignatureAppearance sap, Pds.Crypto.PdfSigner.ModifySignatureAppearanceArgs parameters);
 
             /// <summary>
             /// Kód obsluhy události před zviditelněním podpisu.
             /// </summary>
-            public void VisibleSignature(PdfSigner sigSender, bool usingExistingSigField, PdfSignatureAppearance sap, PdfSigner.ModifySignatureAppearanceArgs parameters)
+            public void VisibleSignature(Pds.Crypto.PdfSigner sigSender, bool usingExistingSigField, PdfSignatureAppearance sap, Pds.Crypto.PdfSigner.ModifySignatureAppearanceArgs parameters)
             {
                 // number of pages in document
                 int numPages = parameters.PdfPageCount;
@@ -236,7 +237,7 @@ namespace calraTia
             private static string GetAvailableFieldName(PdfReader reader)
             {
                 // used alreay existing signatures
-                ArrayList existingsigs = reader.AcroFields.GetSignatureNames();
+                IList<string> existingsigs = reader.AcroFields.GetSignatureNames();
 
                 // build a dictionary from that list for faster processing (mainly for the "does it contain" test)
                 Dictionary<string, object> has = new Dictionary<string, object>(existingsigs.Count);
@@ -283,7 +284,14 @@ namespace calraTia
             private readonly String _GuidUrl;
             private readonly byte[] _BackgroundImage = null;
 
-            protected override void SetSignatureAppearance(PdfSignatureAppearance sap, PdfSigner.ModifySignatureAppearanceArgs parameters)
+            public VisibleSignatureHandlerV1(int pageNumber, float coordX, float coordY, bool coordYFromTop, float? sizeX, float? sizeY, string guidUrl, byte[] backgroundImage)
+                : base(pageNumber, coordX, coordY, coordYFromTop, sizeX ?? DEFAULT_SIG_FIELD_SIZE_X, sizeY ?? DEFAULT_SIG_FIELD_SIZE_Y)
+            {
+                _GuidUrl = guidUrl;
+                _BackgroundImage = backgroundImage;
+            }
+
+            protected override void SetSignatureAppearance(PdfSignatureAppearance sap, Pds.Crypto.PdfSigner.ModifySignatureAppearanceArgs parameters)
             {
                 string text = "Digitálně podepsal: " + parameters.Certificate.Subject;
                 text += "\r\nČíslo certifikátu: " + parameters.Certificate.GetSerialNumberString();
@@ -307,10 +315,10 @@ namespace calraTia
                 sap.Render = PdfSignatureAppearance.SignatureRender.NameAndDescription;
                 // Registration has to happen before the Arial lookup, or FontFactory may not find
                 // the font.
-                PdfSigner.RegisterFontDirectoriesOnce();
+                Pds.Crypto.PdfSigner.RegisterFontDirectoriesOnce();
                 // Identity-H encoding lets Czech diacritics in certificate names render.
                 sap.Layer2Font = FontFactory.GetFont("Arial", BaseFont.IDENTITY_H);
-                sap.Layer2Font.Color = iTextSharp.text.Color.RED;
+                sap.Layer2Font.Color = iTextSharp.text.BaseColor.Red;
                 sap.Layer2Text = text;
             }
         }
@@ -325,9 +333,21 @@ namespace calraTia
             private readonly SignatureTextReplace _TextReplace;
 
             /// <summary>
+            /// Souřadnice Y se počítá od horního okraje stránky (jako u stylu 0). Výchozí obrázek se nedodává,
+            /// takže useDefaultImage bez obrázku znamená podpis bez obrázku.
+            /// </summary>
+            public VisibleSignatureHandler(int pageNumber, float coordX, float coordY, float? sizeX, float? sizeY, int style, SignatureTextReplace textReplace, bool useDefaultImage, byte[] backgroundImage)
+                : base(pageNumber, coordX, coordY, true, sizeX ?? DEFAULT_SIG_FIELD_SIZE_X, sizeY ?? DEFAULT_SIG_FIELD_SIZE_Y)
+            {
+                _Style = style;
+                _TextReplace = textReplace;
+                _BackgroundImage = backgroundImage;
+            }
+
+            /// <summary>
             /// Nastaví budoucí vzhled a text podepisu - implementovaná metoda
             /// </summary>
-            protected override void SetSignatureAppearance(PdfSignatureAppearance sap, PdfSigner.ModifySignatureAppearanceArgs parameters)
+            protected override void SetSignatureAppearance(PdfSignatureAppearance sap, Pds.Crypto.PdfSigner.ModifySignatureAppearanceArgs parameters)
             {
                 string text = "Dokument je opatřen elektronickým podpisem.";
                 text += "\r\nOsoba: " + GetCertCN(parameters.Certificate.Subject);
@@ -356,9 +376,9 @@ namespace calraTia
                 // _Style is cast straight to the iTextSharp render enum, so its value must match
                 // that enum's numbering.
                 sap.Render = (PdfSignatureAppearance.SignatureRender)_Style;
-                PdfSigner.RegisterFontDirectoriesOnce();
+                Pds.Crypto.PdfSigner.RegisterFontDirectoriesOnce();
                 sap.Layer2Font = FontFactory.GetFont("Arial", BaseFont.IDENTITY_H);
-                sap.Layer2Font.Color = iTextSharp.text.Color.BLACK;
+                sap.Layer2Font.Color = iTextSharp.text.BaseColor.Black;
                 sap.Layer2Text = text;
             }
 
@@ -366,7 +386,7 @@ namespace calraTia
             {
                 X509Name X500Name = _ParseX509Name(strDn); 
 
-                ArrayList list = X500Name.GetValues(X509Name.CN);
+                IList list = X500Name.GetValueList(X509Name.CN);
 
                 // A DN without the attribute gives "---" instead of throwing.
                 if (list.Count > 0)
@@ -380,7 +400,7 @@ namespace calraTia
             {
                 X509Name X500Name = _ParseX509Name(strDn);
 
-                ArrayList list = X500Name.GetValues(X509Name.O);
+                IList list = X500Name.GetValueList(X509Name.O);
 
                 if (list.Count > 0)
                 {
@@ -519,7 +539,7 @@ namespace calraTia
 
         public interface IVisibleSignatureHandler
         {
-            void VisibleSignature(PdfSigner sigSender, bool usingExistingSigField, PdfSignatureAppearance sap, PdfSigner.ModifySignatureAppearanceArgs parameters);
+            void VisibleSignature(Pds.Crypto.PdfSigner sigSender, bool usingExistingSigField, PdfSignatureAppearance sap, Pds.Crypto.PdfSigner.ModifySignatureAppearanceArgs parameters);
         }
 
         private class SigningCancelledException : Exception

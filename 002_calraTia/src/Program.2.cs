@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Norvatec.Common.Xml;
 using System.IO;
 using System.Xml;
 namespace calraTia

@@ -4,7 +4,7 @@ using System.Xml.XPath;
 using System.Security.Policy;
 namespace calraTia
 {
-    public class Program
+    public partial class Program
     {
         /// <summary>
         /// Example of usage class Com.

@@ -269,11 +269,11 @@ namespace calraTia
                     }
 
                     convertor.Sign(pdfTempFile, _XmlDoc, _Cert,
-                        includeTS: DoTS,
-                        includeXmlTS: DoIncludeTS,
-                        tsd: TSdata,
-                        signHashAlg: Conf.SignatureHashAlgorithm,
-                        tsHashAlg: Conf.TimeStampHashAlgorithm ?? (DoPdfTS ? Pds.Crypto.SigHashAlgorithm.SHA256 : null as Pds.Crypto.SigHashAlgorithm?));
+                        useOwnTimestamp: DoTS,
+                        appendTimestamp: DoIncludeTS,
+                        timestamp: TSdata,
+                        signatureHashAlgorithm: Conf.SignatureHashAlgorithm,
+                        timestampHashAlgorithm: Conf.TimeStampHashAlgorithm ?? (DoPdfTS ? Pds.Crypto.SigHashAlgorithm.SHA256 : null as Pds.Crypto.SigHashAlgorithm?));
                 }
                 else
                 {
@@ -294,7 +294,7 @@ namespace calraTia
                 throw new ResponseException("X100015", e.Message);
             }
             xml = _XmlDoc.OuterXml;
-            return new Response(_XmlDoc.OuterXml, "0");
+            return new Response(_XmlDoc.OuterXml, "0", null);
         }
 
         /// <summary>
@@ -456,7 +456,7 @@ namespace calraTia
                     // The SOB envelope places the whole document in Body and fills the Header with
                     // endpoints, properties and services blocks. Each block declares the SOAP-ENV
                     // prefix itself, because it is parsed as a separate fragment.
-                    var seb = new SoapEnvelope(_XmlDoc, exec, exec2: "SOAP-ENV", exec3: exec);
+                    var seb = new SoapEnvelope(_XmlDoc, exec, headerPrefix: "SOAP-ENV", bodyPrefix: exec);
                     seb.Body.InnerXml = _XmlDoc.OuterXml;
                     //v hlavičce poslat pravou adresu
                     seb.Header.InnerXml = "<eps:endpoints xmlns:eps=\"http://schemas.biztalk.org/btf-2-0/endpoints\" " +
@@ -850,11 +850,7 @@ namespace calraTia
             Replacement.Add(replacement);
         }
 
-        /// <summary>
-        /// This overload sets neither ErrCode nor Message from errCode; only the replacement list
-        /// is kept.
-        /// </summary>
-        public ResponseException(string errCode, IList<string> replacement)
+        public ResponseException(string errCode, IList<string> replacement) : this(errCode)
         {
             _Replacement = replacement;
         }
