@@ -380,9 +380,16 @@ namespace calraTia
             conf.SrvUrl      = srvURL;
             conf.SrvInput    = srvInput;
             conf.SrvCert     = srvCert;
+            conf.SrvAut      = Convert.ToInt32(srvAut);
             conf.SrvUcer     = srvUcer;
             conf.UidPath     = uidPath;
+            conf.EnvelopeAsString  = Envelope;
+            conf.AppendIAAAsString = appendIAA;
             conf.SystemID    = systemID;
+            conf.SecSignAsString   = secSign;
+            conf.SecCryptString    = secCrypt;
+            conf.RegGUIString      = regGUI;
+            conf.UcsTypeAsString   = ucsType;
             conf.XsltPath    = xsltPath;
             conf.XsltType    = xsltType;
 

@@ -394,17 +394,16 @@ namespace calraTia
                 if (value != null && value.Count > 0)
                 {
                     Type confType = this.GetType();
-                    Type paramsType = AdditionalParams.GetType();
-                    PropertyInfo[] propInfos = paramsType.GetProperties();
-                    foreach (PropertyInfo p in propInfos)
+                    Type paramsType = typeof(AdditionalParams);
+                    FieldInfo[] paramInfos = paramsType.GetFields();
+                    foreach (FieldInfo p in paramInfos)
                     {
-                        try
+                        foreach (KeyValuePair<string, string> entry in value)
                         {
-                            PropertyInfo propertyInfo = confType.GetProperty(p.Name, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
-                            propertyInfo.SetValue(this, p.GetValue(AdditionalParams, null), null);
-                        }
-                        catch
-                        {
+                            if (!string.Equals(entry.Key, p.Name, StringComparison.OrdinalIgnoreCase)) continue;
+                            // bool? settings are kept as text in their *String fields and parsed by their properties
+                            FieldInfo fieldInfo = confType.GetField(p.Name) ?? confType.GetField(p.Name + "String");
+                            fieldInfo.SetValue(this, entry.Value);
                         }
                     }
                 }
