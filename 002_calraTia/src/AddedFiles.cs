@@ -42,7 +42,7 @@ namespace calraTia
                             continue;
                         }
                         
-                        string localRoot  = Path.GetFullPath(localDir).TrimEnd('\\') + @"\";
+                        string localRoot  = Path.GetFullPath(localDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
                         string sourcePath = Path.GetFullPath(localDir+@"\"+name);
                         if (!sourcePath.StartsWith(localRoot, StringComparison.OrdinalIgnoreCase))
                         {
