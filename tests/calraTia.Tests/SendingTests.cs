@@ -123,8 +123,7 @@ namespace calraTia.Tests
                 Assert.Contains("vOKOid=\"EPO_ZAD01\"", r.resp);
                 Assert.Contains(Signer, r.resp);
             }
-            // ComunicateS reports its errors by throwing ResponseException, whose message is the code.
-            Assert.Equal("XVersion002", Assert.ThrowsAny<Exception>(() => _com.ComunicateS(ConfigUrl + "configSNewer.xml", podani)).Message);
+            Assert.Equal("XVersion002", Assert.Throws<ResponseException>(() => _com.ComunicateS(ConfigUrl + "configSNewer.xml", podani)).ErrCode);
         }
 
         [Fact]
