@@ -8,9 +8,10 @@ RESPONSER=stubs/Responser/bin/Release/net48/Responser.exe
 if [ ! -f "$EXE" ] || [ ! -f "$RESPONSER" ] || [ -n "$(find 002_calraTia stubs -newer "$EXE" -type f ! -path '*/bin/*' ! -path '*/obj/*' | head -1)" ]; then
     dotnet build calraTia.sln -c Release >/dev/null || { echo "Build failed" >&2; exit 1; }
 fi
+TEMP="$(mktemp -d)"
 mono "$RESPONSER" >/dev/null &
 SERVER=$!
-trap 'kill $SERVER 2>/dev/null' EXIT
+trap 'kill $SERVER 2>/dev/null; rm -rf "$TEMP"' EXIT
 for i in $(seq 50); do (echo >/dev/tcp/127.0.0.1/49207) 2>/dev/null && break; sleep 0.2; done
 # Program.Main waits for Enter at the end; the echo gives it one.
-echo | MONO_IOMAP=all TEMP="$(mktemp -d)" http_proxy=http://127.0.0.1:49207 mono "$EXE"
+echo | MONO_IOMAP=all TEMP="$TEMP" http_proxy=http://127.0.0.1:49207 mono "$EXE"
