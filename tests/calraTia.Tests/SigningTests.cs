@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Pds.Crypto;
+using Xunit;
+
+namespace calraTia.Tests
+{
+    /// <summary>Signing jobs through calraTia: WS-Security of requests, SHA512HASH and PDF signatures.</summary>
+    [Collection("env")]
+    public class SigningTests
+    {
+        private const string Input = "<vOKO:Request xmlns:vOKO=\"http://vOKOserver/vOKO/XSD/vOKO/v0100\"><vOKO:Data>dotaz</vOKO:Data></vOKO:Request>";
+        private const string WsseNs = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
+        private const string WsuNs = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
+        private const string WsaNs = "http://www.w3.org/2005/08/addressing";
+        private const string TsaUrl = "http://localhost:49207/tsa";
+
+        private static XmlDocument CreateQuery(CommunicateConfiguration conf)
+        {
+            conf.SrvInput = Input;
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml(new Com().CreateQuery(conf).resp);
+            return doc;
+        }
+
+        private static XmlElement Signature(XmlDocument doc)
+        {
+            return (XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0];
+        }
+
+        private static XmlElement SoapChild(XmlNode parent, string localName)
+        {
+            return parent.ChildNodes.OfType<XmlElement>().Single(e => e.LocalName == localName);
+        }
+
+        /// <summary>The signature checks against the test certificate carried as the token, over exactly these elements.</summary>
+        private static void AssertSoapSigned(XmlDocument doc, params XmlElement[] signed)
+        {
+            string token = doc.GetElementsByTagName("BinarySecurityToken", WsseNs)[0].InnerText;
+            Assert.Equal(TestEnvironment.Certificate.RawData, Convert.FromBase64String(token));
+            var signedXml = new WsuSignedXml(doc);
+            signedXml.LoadXml(Signature(doc));
+            Assert.True(signedXml.CheckSignature(TestEnvironment.Certificate, true));
+            Assert.Equal(signed.Select(e => "#" + e.GetAttribute("Id", WsuNs)), signedXml.SignedInfo.References.Cast<Reference>().Select(r => r.Uri));
+        }
+
+        private class WsuSignedXml : SignedXml
+        {
+            public WsuSignedXml(XmlDocument doc) : base(doc) { }
+            public override XmlElement GetIdElement(XmlDocument doc, string id)
+            {
+                return doc.SelectNodes("//*").OfType<XmlElement>().SingleOrDefault(e => e.GetAttribute("Id", WsuNs) == id);
+            }
+        }
+
+        [Fact]
+        public void VokoQueryIsSignedWithAddressingHeaders()
+        {
+            const string url = "https://vokoserver.example/ws/dotaz";
+            XmlDocument doc = CreateQuery(new CommunicateConfiguration { SecSign = SecSign.VOKO, Envelope = Envelope.SOA, SrvUrl = url });
+            XmlElement header = SoapChild(doc.DocumentElement, "Header");
+            XmlElement action = (XmlElement)header.GetElementsByTagName("Action", WsaNs)[0];
+            XmlElement to = (XmlElement)header.GetElementsByTagName("To", WsaNs)[0];
+            Assert.Equal(url, to.InnerText);
+            Assert.Equal(url, action.InnerText);
+            AssertSoapSigned(doc, SoapChild(doc.DocumentElement, "Body"), action, to);
+        }
+
+        [Fact]
+        public void SowEnvelopeWithSigningIsWrappedWithSoapEnvAndSigned()
+        {
+            XmlDocument doc = CreateQuery(new CommunicateConfiguration { SecSign = SecSign.ARES, Envelope = Envelope.SOW });
+            Assert.Equal("SOAP-ENV", doc.DocumentElement.Prefix);
+            XmlElement body = SoapChild(doc.DocumentElement, "Body");
+            Assert.Equal("Request", body.FirstChild.LocalName);
+            AssertSoapSigned(doc, body);
+        }
+
+        [Fact]
+        public void Sha512HashIsKeyedWithThePasswordHash()
+        {
+            string hash = Convert.ToBase64String(SHA512.Create().ComputeHash(Encoding.UTF8.GetBytes("heslo")));
+            // The plain password and its configured hash give the same key.
+            foreach (var conf in new[] { new CommunicateConfiguration { LdapPassword = "heslo" }, new CommunicateConfiguration { LdapPasswordHash = hash } })
+            {
+                conf.SecSign = SecSign.SHA512HASH;
+                conf.Envelope = Envelope.NO;
+                XmlDocument doc = CreateQuery(conf);
+                Assert.Same(doc.DocumentElement, Signature(doc).ParentNode);
+                var signedXml = new SignedXml(doc);
+                signedXml.LoadXml(Signature(doc));
+                Assert.True(signedXml.CheckSignature(new HMACSHA512(Encoding.UTF8.GetBytes(hash))));
+                Assert.False(signedXml.CheckSignature(new HMACSHA512(Encoding.UTF8.GetBytes("jine"))));
+            }
+        }
+
+        private static string MakePdf(bool pdfa)
+        {
+            var ms = new MemoryStream();
+            var document = new Document(PageSize.A4);
+            PdfWriter writer = PdfWriter.GetInstance(document, ms);
+            if (pdfa)
+            {
+                writer.XmpMetadata = Encoding.UTF8.GetBytes("<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\">" +
+                    "<rdf:Description rdf:about=\"\" xmlns:pdfaid=\"http://www.aiim.org/pdfa/ns/id/\" pdfaid:part=\"1\" pdfaid:conformance=\"B\"/></rdf:RDF></x:xmpmeta>");
+            }
+            document.Open();
+            document.Add(new Paragraph("Testovaci dokument"));
+            document.Close();
+            return Convert.ToBase64String(ms.ToArray());
+        }
+
+        private static bool SignPdf(string pdf, out string signed, string[,] profiles, PdfUtility.IVisibleSignatureHandler visible = null)
+        {
+            return PdfUtility.SignPdf(pdf, out signed, TestEnvironment.Certificate.GetSerialNumberString(), "Schváleno", "Praha",
+                profiles, SigHashAlgorithm.SHA256, null, visible);
+        }
+
+        /// <summary>Every signature of the document verifies with iTextSharp; gives them by field name.</summary>
+        private static Dictionary<string, PdfPkcs7> Verify(string pdf)
+        {
+            AcroFields fields = new PdfReader(Convert.FromBase64String(pdf)).AcroFields;
+            var signatures = fields.GetSignatureNames().ToDictionary(n => n, n => fields.VerifySignature(n));
+            Assert.All(signatures.Values, p => Assert.True(p.Verify()));
+            Assert.All(signatures.Values, p => Assert.Equal(TestEnvironment.Certificate.GetSerialNumberString(), p.SigningCertificate.SerialNumber.ToString(16), true));
+            return signatures;
+        }
+
+        [Fact]
+        public void SignPdfSignsAndSigningAgainAppendsSoBothVerify()
+        {
+            Assert.True(SignPdf(MakePdf(false), out string once, new string[1, 3]));
+            PdfPkcs7 first = Verify(once).Values.Single();
+            Assert.Equal("Schváleno", first.Reason);
+            Assert.Null(first.TimeStampToken);
+
+            Assert.True(SignPdf(once, out string twice, new string[1, 3], new PdfUtility.VisibleSignatureHandlerV1(-1, 20, 10, false, null, null, null, null)));
+            byte[] onceBytes = Convert.FromBase64String(once), twiceBytes = Convert.FromBase64String(twice);
+            Assert.Equal(onceBytes, twiceBytes.Take(onceBytes.Length));
+            Assert.Equal(2, Verify(twice).Count);
+            Assert.Contains("calraTia-podpis", Verify(twice).Keys);
+
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+            File.WriteAllBytes(file, twiceBytes);
+            var pdfsig = Process.Start(new ProcessStartInfo("pdfsig", file) { UseShellExecute = false, RedirectStandardOutput = true });
+            string report = pdfsig.StandardOutput.ReadToEnd();
+            pdfsig.WaitForExit();
+            File.Delete(file);
+            Assert.Equal(2, report.Split('\n').Count(l => l.Contains("Signature Validation: Signature is Valid.")));
+            Assert.Contains("ETSI.CAdES.detached", report);
+        }
+
+        [Fact]
+        public void SignedPdfaAsksBeforeAnotherSignatureAndCancelStops()
+        {
+            Assert.True(SignPdf(MakePdf(true), out string once, new string[1, 3]));
+            TestEnvironment.WhenShown<Form>(f => f.DialogResult = DialogResult.Cancel);
+            Assert.False(SignPdf(once, out string twice, new string[1, 3]));
+            Assert.Null(twice);
+        }
+
+        [Fact]
+        public void TimestampServerFromProfilesOverrideStampsTheSignature()
+        {
+            Assert.True(SignPdf(MakePdf(false), out string signed, new[,] { { TsaUrl, null, null } }));
+            PdfPkcs7 signature = Verify(signed).Values.Single();
+            Assert.NotNull(signature.TimeStampToken);
+            Assert.True(signature.VerifyTimestampImprint());
+        }
+
+        [Fact]
+        public void WithoutReachableTimestampServerSignPdfWarnsAndSignsWithoutTimestamp()
+        {
+            PdfUtility.tsWarningDisplayed = false;
+            PdfUtility.CheckTsUrlAvailability();
+            TestEnvironment.WhenShown<Form>(f => f.DialogResult = DialogResult.OK);
+            Assert.True(PdfUtility.SignPdf(MakePdf(false), out string signed, TestEnvironment.Certificate.GetSerialNumberString(), "Schváleno", null,
+                SigHashAlgorithm.SHA256, null, null));
+            Assert.True(PdfUtility.tsWarningDisplayed);
+            Assert.Null(Verify(signed).Values.Single().TimeStampToken);
+        }
+    }
+}
