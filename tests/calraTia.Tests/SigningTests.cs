@@ -25,9 +25,9 @@ namespace calraTia.Tests
         private const string WsaNs = "http://www.w3.org/2005/08/addressing";
         private const string TsaUrl = "http://localhost:49207/tsa";
 
-        private static XmlDocument CreateQuery(CommunicateConfiguration conf)
+        private static XmlDocument CreateQuery(CommunicateConfiguration conf, string input = Input)
         {
-            conf.SrvInput = Input;
+            conf.SrvInput = input;
             var doc = new XmlDocument { PreserveWhitespace = true };
             doc.LoadXml(new Com().CreateQuery(conf).resp);
             return doc;
@@ -120,10 +120,17 @@ namespace calraTia.Tests
             return Convert.ToBase64String(ms.ToArray());
         }
 
-        private static bool SignPdf(string pdf, out string signed, string[,] profiles, PdfUtility.IVisibleSignatureHandler visible = null)
+        /// <summary>
+        /// Signs the PDF as a form request (ProcessType PDF, pdfInBase64): CreateQuery hands it through
+        /// PdfConvertorEO to PdfUtility.SignPdf; gives the PDF of the answer.
+        /// </summary>
+        private static string SignPdf(string pdf, string extra = "", Action<CommunicateConfiguration> configure = null)
         {
-            return PdfUtility.SignPdf(pdf, out signed, TestEnvironment.Certificate.GetSerialNumberString(), "Schváleno", "Praha",
-                profiles, SigHashAlgorithm.SHA256, null, visible);
+            var conf = new CommunicateConfiguration { SecSign = SecSign.PDF, Envelope = Envelope.NO, ProcessType = ProcessType.PDF };
+            configure?.Invoke(conf);
+            XmlDocument doc = CreateQuery(conf, "<d:Formular xmlns:d=\"Documents\"><d:guid>4f1c</d:guid><d:duvodPodpisu>Schváleno</d:duvodPodpisu>" +
+                "<d:mistoPodpisu>Praha</d:mistoPodpisu>" + extra + "<d:pdfInBase64>" + pdf + "</d:pdfInBase64></d:Formular>");
+            return doc.GetElementsByTagName("pdfInBase64", "Documents")[0].InnerText;
         }
 
         /// <summary>Every signature of the document verifies with iTextSharp; gives them by field name.</summary>
@@ -132,19 +139,19 @@ namespace calraTia.Tests
             AcroFields fields = new PdfReader(Convert.FromBase64String(pdf)).AcroFields;
             var signatures = fields.GetSignatureNames().ToDictionary(n => n, n => fields.VerifySignature(n));
             Assert.All(signatures.Values, p => Assert.True(p.Verify()));
-            Assert.All(signatures.Values, p => Assert.Equal(TestEnvironment.Certificate.GetSerialNumberString(), p.SigningCertificate.SerialNumber.ToString(16), true));
+            Assert.All(signatures.Values, p => Assert.Equal(new Org.BouncyCastle.Math.BigInteger(TestEnvironment.Certificate.GetSerialNumberString(), 16), p.SigningCertificate.SerialNumber));
             return signatures;
         }
 
         [Fact]
         public void SignPdfSignsAndSigningAgainAppendsSoBothVerify()
         {
-            Assert.True(SignPdf(MakePdf(false), out string once, new string[1, 3]));
+            string once = SignPdf(MakePdf(false));
             PdfPkcs7 first = Verify(once).Values.Single();
             Assert.Equal("Schváleno", first.Reason);
             Assert.Null(first.TimeStampToken);
 
-            Assert.True(SignPdf(once, out string twice, new string[1, 3], new PdfUtility.VisibleSignatureHandlerV1(-1, 20, 10, false, null, null, null, null)));
+            string twice = SignPdf(once, "<d:visibleSignature><d:style>0</d:style></d:visibleSignature>");
             byte[] onceBytes = Convert.FromBase64String(once), twiceBytes = Convert.FromBase64String(twice);
             Assert.Equal(onceBytes, twiceBytes.Take(onceBytes.Length));
             Assert.Equal(2, Verify(twice).Count);
@@ -161,32 +168,31 @@ namespace calraTia.Tests
         }
 
         [Fact]
-        public void SignedPdfaAsksBeforeAnotherSignatureAndCancelStops()
+        public void SignedPdfaAsksBeforeAnotherSignatureAndCancelStopsIt()
         {
-            Assert.True(SignPdf(MakePdf(true), out string once, new string[1, 3]));
-            TestEnvironment.WhenShown<Form>(f => f.DialogResult = DialogResult.Cancel);
-            Assert.False(SignPdf(once, out string twice, new string[1, 3]));
-            Assert.Null(twice);
+            string once = SignPdf(MakePdf(true));
+            string asked = null;
+            TestEnvironment.WhenShown<Form>(f => { asked = f.Text; f.DialogResult = DialogResult.Cancel; });
+            Assert.Equal("", SignPdf(once));
+            Assert.Equal("Pozor", asked);
         }
 
         [Fact]
-        public void TimestampServerFromProfilesOverrideStampsTheSignature()
+        public void TimestampServerOfTheRequestStampsTheSignature()
         {
-            Assert.True(SignPdf(MakePdf(false), out string signed, new[,] { { TsaUrl, null, null } }));
+            string signed = SignPdf(MakePdf(false), configure: c => { c.TimeStampUrl = TsaUrl; c.AppendTimeStamp = true; });
             PdfPkcs7 signature = Verify(signed).Values.Single();
             Assert.NotNull(signature.TimeStampToken);
             Assert.True(signature.VerifyTimestampImprint());
         }
 
         [Fact]
-        public void WithoutReachableTimestampServerSignPdfWarnsAndSignsWithoutTimestamp()
+        public void WithoutReachableTimestampServerSigningWarnsAndGoesOnWithoutTimestamp()
         {
-            PdfUtility.tsWarningDisplayed = false;
-            PdfUtility.CheckTsUrlAvailability();
-            TestEnvironment.WhenShown<Form>(f => f.DialogResult = DialogResult.OK);
-            Assert.True(PdfUtility.SignPdf(MakePdf(false), out string signed, TestEnvironment.Certificate.GetSerialNumberString(), "Schváleno", null,
-                SigHashAlgorithm.SHA256, null, null));
-            Assert.True(PdfUtility.tsWarningDisplayed);
+            string warned = null;
+            TestEnvironment.WhenShown<Form>(f => { warned = f.Text; f.DialogResult = DialogResult.OK; });
+            string signed = SignPdf(MakePdf(false), configure: c => c.AppendTimeStamp = true);
+            Assert.Equal("Pozor", warned);
             Assert.Null(Verify(signed).Values.Single().TimeStampToken);
         }
     }
