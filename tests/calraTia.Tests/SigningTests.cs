@@ -178,11 +178,13 @@ namespace calraTia.Tests
         }
 
         [Fact]
-        public void TimestampServerOfTheRequestStampsTheSignature()
+        public void TimestampServerOfTheRequestStampsTheSignatureWithItsOwnHash()
         {
-            string signed = SignPdf(MakePdf(false), configure: c => { c.TimeStampUrl = TsaUrl; c.AppendTimeStamp = true; });
+            // iTextSharp checks the imprint only with SHA-1, so the timestamp hash is set to that.
+            string signed = SignPdf(MakePdf(false), configure: c => { c.TimeStampUrl = TsaUrl; c.AppendTimeStamp = true; c.TimeStampHashAlgorithm = SigHashAlgorithm.SHA1; });
             PdfPkcs7 signature = Verify(signed).Values.Single();
-            Assert.NotNull(signature.TimeStampToken);
+            Assert.Equal("SHA256", signature.GetHashAlgorithm());
+            Assert.Equal("1.3.14.3.2.26", signature.TimeStampToken.TimeStampInfo.MessageImprintAlgOid);
             Assert.True(signature.VerifyTimestampImprint());
         }
 
