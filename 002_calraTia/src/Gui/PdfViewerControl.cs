@@ -20,7 +20,7 @@ namespace calraTia.Gui
 		/// </summary>
 		static PdfViewerControl()
 		{
-			PdfRenderer.SetPdfRenderingUtilityPath(@"c:\_work\TestFormsApp\bin\Debug\poppler\pdftoppm.exe");
+			PdfRenderer.SetPdfRenderingUtilityPath(Path.Combine(Application.StartupPath, @"poppler\pdftoppm.exe"));
 		}
 
 		private readonly PdfRenderer _Renderer = new PdfRenderer();

@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using calraTia.Gui;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Microsoft.Win32;
+using Xunit;
+
+namespace calraTia.Tests
+{
+    [Collection("env")]
+    public class DialogTests
+    {
+        private static T C<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
+        private static void Click(Form f, string name) => C<Button>(f, name).PerformClick();
+        private static string Hash => TestEnvironment.Certificate.GetCertHashString();
+        private static RegistryKey Voko => Registry.CurrentUser.CreateSubKey(@"Software\PDS\vOKO");
+
+        /// <summary>Picks the test certificate in CertSelect (ticking "Zapamatovat certifikát" when offered) and presses OK.</summary>
+        private static void PickTestCertificate(CertSelect cs)
+        {
+            C<ListView>(cs, "CertList").Items.Cast<ListViewItem>().First(i => (string)i.Tag == Hash).Selected = true;
+            C<CheckBox>(cs, "rememberChk").Checked = true;
+            Click(cs, "OKBtn");
+        }
+
+        private static CommunicateConfiguration SignedQuery() =>
+            new CommunicateConfiguration { SrvInput = "<zadost xmlns=\"urn:test\"><hodnota>42</hodnota></zadost>", SecSign = SecSign.VOKO, ShowBeforeSign = true };
+
+        [Fact]
+        public void EditIdentityAddsEditsAndDeletesAnIdentity()
+        {
+            const string sys = "TestDialogy";
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\PDS\vOKO\Identity\" + sys, false);
+            string[] added = null;
+            string editedAddress = null;
+            int left = -1;
+            TestEnvironment.WhenShown<Identita>(id =>
+            {
+                ListView list = C<ListView>(id, "IdentittySel");
+                TestEnvironment.WhenShown<CreateIdentity>(ci =>
+                {
+                    C<TextBox>(ci, "identValueBox").Text = "jnovak";
+                    C<ComboBox>(ci, "identTypeBox").Text = "ldapCN";
+                    C<TextBox>(ci, "addressADBox").Text = "adresa1";
+                    TestEnvironment.WhenShown<CertSelect>(PickTestCertificate);
+                    Click(ci, "certBtn");
+                    Click(ci, "OKBtn");
+                });
+                Click(id, "addIdent");
+                added = list.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray();
+
+                list.Items[0].Selected = true;
+                TestEnvironment.WhenShown<CreateIdentity>(ci => { C<TextBox>(ci, "addressADBox").Text = "adresa2"; Click(ci, "OKBtn"); });
+                Click(id, "editBtn");
+                editedAddress = new VokoRegistryIdentity(sys, "jnovak").AddressAD;
+
+                // Identita asks with a MessageBox, whose form Mono lists among the open forms.
+                TestEnvironment.WhenShown<Form>(mb => mb.DialogResult = DialogResult.Yes, mb => mb.Text == "Smazat identitu");
+                Click(id, "deleteBtn");
+                left = list.Items.Count;
+                Click(id, "StornoBtn");
+            });
+            new Com().EditIdentity(sys);
+
+            Assert.Equal("jnovak", added[0]);
+            Assert.Equal("adresa1", added[1]);
+            Assert.StartsWith("Test Podepisovatel | test@example.cz", added[2]);
+            Assert.Equal("ldapCN", added[3]);
+            Assert.Equal("adresa2", editedAddress);
+            Assert.Equal(0, left);
+        }
+
+        [Fact]
+        public void CredentialsDialogOkFillsLoginAndPasswordStornoGivesNullLogin()
+        {
+            string login = null, password = null;
+            TestEnvironment.WhenShown<CredentialsDialog>(f => { C<TextBox>(f, "loginBox").Text = "uzivatel"; C<TextBox>(f, "passwordBox").Text = "heslo"; Click(f, "OKBtn"); });
+            new CredentialsDialog().credo(ref login, ref password, null);
+            Assert.Equal("uzivatel", login);
+            Assert.Equal("heslo", password);
+
+            var d = new CredentialsDialog();
+            TestEnvironment.WhenShown<CredentialsDialog>(f => Click(f, "StornoBtn"));
+            d.credo(ref login, ref password, "Zadejte prosím jméno a heslo pro připojení k proxy.", null);
+            Assert.Null(login);
+            Assert.Equal(DialogResult.Cancel, d.DialogResult);
+        }
+
+        [Fact]
+        public void SignaturePositionFormShowsPageOneOfTwoAndMovesToPageTwo()
+        {
+            string pdf = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+            using (var fs = new FileStream(pdf, FileMode.Create))
+            {
+                var doc = new Document(PageSize.A4);
+                PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                doc.Add(new Paragraph("Strana 1"));
+                doc.SetPageSize(PageSize.A4.Rotate());
+                doc.NewPage();
+                doc.Add(new Paragraph("Strana 2"));
+                doc.Close();
+            }
+            string page1 = null, total = null, page2 = null;
+            System.Drawing.Image image1 = null, image2 = null;
+            bool nextEnabled = true;
+            using (var form = new SignaturePositionForm())
+            {
+                form.PdfFilePath = pdf;
+                TestEnvironment.WhenShown<SignaturePositionForm>(f =>
+                {
+                    page1 = C<TextBox>(f, "_PageNumBox").Text;
+                    total = C<Label>(f, "_TotalPagesLabel").Text;
+                    image1 = C<PictureBox>(f, "_PdfPicBox").Image;
+                    Click(f, "_NextPageButton");
+                    page2 = C<TextBox>(f, "_PageNumBox").Text;
+                    image2 = C<PictureBox>(f, "_PdfPicBox").Image;
+                    nextEnabled = C<Button>(f, "_NextPageButton").Enabled;
+                    f.Close();
+                });
+                form.ShowDialog();
+            }
+            File.Delete(pdf);
+
+            Assert.Equal("1", page1);
+            Assert.Equal("/ 2", total);
+            Assert.True(image1.Height > image1.Width);      // page 1 is portrait
+            Assert.Equal("2", page2);
+            Assert.True(image2.Width > image2.Height);      // page 2 is landscape
+            Assert.False(nextEnabled);
+        }
+
+        [Fact]
+        public void ConfirmationPodepsatLetsCreateQuerySign()
+        {
+            Voko.SetValue("DoNotShowBeforeSign", "0");
+            try
+            {
+                string signer = null, document = null;
+                TestEnvironment.WhenShown<ShowBeforeSign>(f =>
+                {
+                    signer = C<TextBox>(f, "signerBox").Text;
+                    document = C<TextBox>(f, "docBox").Text;
+                    Click(f, "OKBtn");
+                });
+                Response r = new Com().CreateQuery(SignedQuery());
+
+                Assert.StartsWith("Test Podepisovatel | test@example.cz", signer);
+                Assert.Contains("<hodnota>42</hodnota>", document);
+                Assert.Equal("0", r.ExC);
+                Assert.Contains("Signature", r.resp);
+            }
+            finally { TestEnvironment.UseTestCertificate(); }
+        }
+
+        [Fact]
+        public void JinyCertifikatAsksForTheCertificateAgainAndStornoGivesX111111()
+        {
+            Voko.SetValue("DoNotShowBeforeSign", "0");
+            try
+            {
+                TestEnvironment.WhenShown<ShowBeforeSign>(first =>
+                {
+                    Voko.DeleteValue("certHash");
+                    // Com builds the query again: CertSelect asks, then a new confirmation.
+                    TestEnvironment.WhenShown<CertSelect>(PickTestCertificate);
+                    TestEnvironment.WhenShown<ShowBeforeSign>(second => Click(second, "StornoBtn"), f => f != first);
+                    Click(first, "RetryBtn");
+                });
+                Response r = new Com().Communicate(SignedQuery(), SignedQuery().SrvInput);
+
+                Assert.Equal("X111111", r.ExC);
+                Assert.Equal(Hash, Voko.GetValue("certHash"));
+                Assert.Equal("true", Voko.GetValue("RememCertInfo"));
+            }
+            finally { TestEnvironment.UseTestCertificate(); }
+        }
+    }
+}
