@@ -117,7 +117,7 @@ namespace calraTia
 			this.signerLbl.Location = new System.Drawing.Point(8, 8);
 			this.signerLbl.Name = "signerLbl";
 			this.signerLbl.Size = new System.Drawing.Size(200, 16);
-			this.signerLbl.TabIndex = 0;
+			this.signerLbl.TabIndex = 6;
 			this.signerLbl.Text = "Podepisuje:";
 			// 
 			// signerBox
@@ -128,14 +128,14 @@ namespace calraTia
 			this.signerBox.Name = "signerBox";
 			this.signerBox.ReadOnly = true;
 			this.signerBox.Size = new System.Drawing.Size(618, 20);
-			this.signerBox.TabIndex = 1;
+			this.signerBox.TabIndex = 4;
 			// 
 			// docLbl
 			// 
 			this.docLbl.Location = new System.Drawing.Point(8, 54);
 			this.docLbl.Name = "docLbl";
 			this.docLbl.Size = new System.Drawing.Size(200, 16);
-			this.docLbl.TabIndex = 2;
+			this.docLbl.TabIndex = 7;
 			this.docLbl.Text = "Podepisovaný dokument:";
 			// 
 			// docBox
@@ -149,7 +149,7 @@ namespace calraTia
 			this.docBox.ReadOnly = true;
 			this.docBox.ScrollBars = System.Windows.Forms.ScrollBars.Both;
 			this.docBox.Size = new System.Drawing.Size(618, 330);
-			this.docBox.TabIndex = 3;
+			this.docBox.TabIndex = 5;
 			this.docBox.WordWrap = false;
 			// 
 			// pdfBtn
@@ -158,7 +158,7 @@ namespace calraTia
 			this.pdfBtn.Location = new System.Drawing.Point(8, 410);
 			this.pdfBtn.Name = "pdfBtn";
 			this.pdfBtn.Size = new System.Drawing.Size(100, 23);
-			this.pdfBtn.TabIndex = 4;
+			this.pdfBtn.TabIndex = 3;
 			this.pdfBtn.Text = "Zobrazit PDF";
 			this.pdfBtn.Visible = false;
 			this.pdfBtn.Click += new System.EventHandler(this.pdfBtn_Click);
@@ -169,7 +169,7 @@ namespace calraTia
 			this.RetryBtn.Location = new System.Drawing.Point(364, 410);
 			this.RetryBtn.Name = "RetryBtn";
 			this.RetryBtn.Size = new System.Drawing.Size(100, 23);
-			this.RetryBtn.TabIndex = 5;
+			this.RetryBtn.TabIndex = 2;
 			this.RetryBtn.Text = "Jiný certifikát";
 			this.RetryBtn.Click += new System.EventHandler(this.RetryBtn_Click);
 			// 
@@ -180,7 +180,7 @@ namespace calraTia
 			this.OKBtn.Location = new System.Drawing.Point(470, 410);
 			this.OKBtn.Name = "OKBtn";
 			this.OKBtn.Size = new System.Drawing.Size(75, 23);
-			this.OKBtn.TabIndex = 6;
+			this.OKBtn.TabIndex = 0;
 			this.OKBtn.Text = "Podepsat";
 			// 
 			// StornoBtn
@@ -190,7 +190,7 @@ namespace calraTia
 			this.StornoBtn.Location = new System.Drawing.Point(551, 410);
 			this.StornoBtn.Name = "StornoBtn";
 			this.StornoBtn.Size = new System.Drawing.Size(75, 23);
-			this.StornoBtn.TabIndex = 7;
+			this.StornoBtn.TabIndex = 1;
 			this.StornoBtn.Text = "Storno";
 			// 
 			// ShowBeforeSign
@@ -234,9 +234,12 @@ namespace calraTia
 			else
 				xslt.Load(xslPath);
 
+			XmlWriterSettings settings = xslt.OutputSettings.Clone();
+			settings.OmitXmlDeclaration = true;
 			using (StringWriter sw = new StringWriter())
 			{
-				xslt.Transform(doc, null, sw);
+				using (XmlWriter xw = XmlWriter.Create(sw, settings))
+					xslt.Transform(doc, null, xw);
 				return sw.ToString();
 			}
 		}

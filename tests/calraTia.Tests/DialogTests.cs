@@ -27,7 +27,7 @@ namespace calraTia.Tests
         }
 
         private static CommunicateConfiguration SignedQuery() =>
-            new CommunicateConfiguration { SrvInput = "<zadost xmlns=\"urn:test\"><hodnota>42</hodnota></zadost>", SecSign = SecSign.VOKO, ShowBeforeSign = true };
+            new CommunicateConfiguration { SrvInput = "<zadost xmlns=\"urn:test\"><hodnota>42</hodnota></zadost>", SecSign = SecSign.VOKO, Envelope = Envelope.SOA, ShowBeforeSign = true };
 
         [Fact]
         public void EditIdentityAddsEditsAndDeletesAnIdentity()
@@ -64,6 +64,7 @@ namespace calraTia.Tests
                 Click(id, "StornoBtn");
             });
             new Com().EditIdentity(sys);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\PDS\vOKO\Identity\" + sys, false);
 
             Assert.Equal("jnovak", added[0]);
             Assert.Equal("adresa1", added[1]);
@@ -71,6 +72,27 @@ namespace calraTia.Tests
             Assert.Equal("ldapCN", added[3]);
             Assert.Equal("adresa2", editedAddress);
             Assert.Equal(0, left);
+        }
+
+        [Fact]
+        public void AppendIaaWithNoStoredIdentityAsksForOneInCreateIdentity()
+        {
+            const string sys = "TestIAA";
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\PDS\vOKO\Identity\" + sys, false);
+            TestEnvironment.WhenShown<CreateIdentity>(ci => { C<TextBox>(ci, "identValueBox").Text = "jnovak"; C<TextBox>(ci, "addressADBox").Text = "adresa1"; Click(ci, "OKBtn"); });
+            Response r = new Com().CreateQuery(new CommunicateConfiguration { SrvInput = "<Request xmlns=\"urn:test\"><UIDkey/></Request>", AppendIAA = AppendIAA.SIMPLE, SystemID = sys, Envelope = Envelope.NO });
+
+            Assert.Contains("userID=\"jnovak\"", r.resp);
+            Assert.Equal("adresa1", new VokoRegistryIdentity(sys, "jnovak").AddressAD);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\PDS\vOKO\Identity\" + sys, false);
+        }
+
+        [Fact]
+        public void GetPasswordStornoGivesX111111()
+        {
+            TestEnvironment.WhenShown<GetPassword>(f => Click(f, "StornoBtn"));
+            var e = Assert.Throws<ResponseException>(() => new Com().CreateQuery(new CommunicateConfiguration { SrvInput = "<zadost xmlns=\"urn:test\"/>", SecSign = SecSign.SHA512HASH, Envelope = Envelope.NO }));
+            Assert.Equal("X111111", e.ErrCode);
         }
 
         [Fact]
