@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using calraTia.Gui;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -88,10 +92,19 @@ namespace calraTia.Tests
         }
 
         [Fact]
-        public void GetPasswordStornoGivesX111111()
+        public void GetPasswordOkKeysTheHashWithTheTypedPasswordStornoGivesX111111()
         {
+            var conf = new CommunicateConfiguration { SrvInput = "<zadost xmlns=\"urn:test\"/>", SecSign = SecSign.SHA512HASH, Envelope = Envelope.NO };
+            TestEnvironment.WhenShown<GetPassword>(f => { C<TextBox>(f, "passwordBox").Text = "heslo"; Click(f, "OKBtn"); });
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml(new Com().CreateQuery(conf).resp);
+            var signed = new SignedXml(doc);
+            signed.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            string hash = Convert.ToBase64String(SHA512.Create().ComputeHash(Encoding.UTF8.GetBytes("heslo")));
+            Assert.True(signed.CheckSignature(new HMACSHA512(Encoding.UTF8.GetBytes(hash))));
+
             TestEnvironment.WhenShown<GetPassword>(f => Click(f, "StornoBtn"));
-            var e = Assert.Throws<ResponseException>(() => new Com().CreateQuery(new CommunicateConfiguration { SrvInput = "<zadost xmlns=\"urn:test\"/>", SecSign = SecSign.SHA512HASH, Envelope = Envelope.NO }));
+            var e = Assert.Throws<ResponseException>(() => new Com().CreateQuery(conf));
             Assert.Equal("X111111", e.ErrCode);
         }
 
