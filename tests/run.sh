@@ -7,7 +7,11 @@ fi
 dotnet build calraTia.sln -c Release || exit 1
 export MONO_IOMAP=all TEMP="$(mktemp -d)"
 RESULT="$TEMP/xunit.xml"
-timeout 1800 xvfb-run -a -s "-screen 0 1280x1024x24" mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
+# The runner's folder is Application.StartupPath, beside which PdfViewerControl runs poppler\pdftoppm.exe
+RUNNER="$TEMP/runner"
+cp -r "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472" "$RUNNER"
+mkdir -p "$RUNNER/poppler" && ln -s /usr/bin/pdftoppm "$RUNNER/poppler/pdftoppm.exe"
+timeout 1800 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$RUNNER/xunit.console.exe" \
     tests/calraTia.Tests/bin/Release/net48/calraTia.Tests.dll -noshadow -parallel none -xml "$RESULT" "$@"
 code=$?
 if [ -f "$RESULT" ]; then
