@@ -383,6 +383,8 @@ namespace calraTia
 				// SelectedItems[0] throws when nothing is selected, which the catch reports to the
 				// user.
 				crid.EditIdentity(this.SystemId, this.IdentittySel.SelectedItems[0].Text, null);
+				if (crid.DialogResult == DialogResult.OK)	// refill list
+					_ReFillList(this.SystemId);
 			}
 			catch
 			{
