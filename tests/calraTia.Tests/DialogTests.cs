@@ -59,7 +59,8 @@ namespace calraTia.Tests
                 list.Items[0].Selected = true;
                 TestEnvironment.WhenShown<CreateIdentity>(ci => { C<TextBox>(ci, "addressADBox").Text = "adresa2"; Click(ci, "OKBtn"); });
                 Click(id, "editBtn");
-                editedAddress = new VokoRegistryIdentity(sys, "jnovak").AddressAD;
+                editedAddress = list.Items[0].SubItems[1].Text;
+                list.Items[0].Selected = true;
 
                 // Identita asks with a MessageBox, whose form Mono lists among the open forms.
                 TestEnvironment.WhenShown<Form>(mb => mb.DialogResult = DialogResult.Yes, mb => mb.Text == "Smazat identitu");
