@@ -93,7 +93,7 @@ namespace calraTia.Tests
         }
 
         [Fact]
-        public void GetPasswordOkKeysTheHashWithTheTypedPasswordStornoGivesX111111()
+        public void GetPasswordOkKeysTheHashWithTheTypedPasswordEmptyGivesX130003StornoX111111()
         {
             var conf = new CommunicateConfiguration { SrvInput = "<zadost xmlns=\"urn:test\"/>", SecSign = SecSign.SHA512HASH, Envelope = Envelope.NO };
             TestEnvironment.WhenShown<GetPassword>(f => { C<TextBox>(f, "passwordBox").Text = "heslo"; Click(f, "OKBtn"); });
@@ -103,6 +103,9 @@ namespace calraTia.Tests
             signed.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
             string hash = Convert.ToBase64String(SHA512.Create().ComputeHash(Encoding.UTF8.GetBytes("heslo")));
             Assert.True(signed.CheckSignature(new HMACSHA512(Encoding.UTF8.GetBytes(hash))));
+
+            TestEnvironment.WhenShown<GetPassword>(f => Click(f, "OKBtn"));
+            Assert.Equal("X130003", Assert.Throws<ResponseException>(() => new Com().CreateQuery(conf)).ErrCode);
 
             TestEnvironment.WhenShown<GetPassword>(f => Click(f, "StornoBtn"));
             var e = Assert.Throws<ResponseException>(() => new Com().CreateQuery(conf));
