@@ -72,7 +72,8 @@ namespace EO.Pdf
             }
             var props = new NullValueDictionary<string, object>();
             props["img_provider"] = new BaseUrlImageProvider(Options.BaseUrl);
-            foreach (IElement element in HtmlWorker.ParseToList(new StringReader(html), style, props))
+            // a byte order mark before the markup is no text, as in a browser
+            foreach (IElement element in HtmlWorker.ParseToList(new StringReader(html.TrimStart('\uFEFF')), style, props))
             {
                 doc.Add(element);
             }
