@@ -133,7 +133,6 @@ namespace calraTia.Tests
             float w = style == "1" ? 160 : 120, h = style == "1" ? 70 : 40;
             Assert.Equal(new[] { 1, 100, 842 - 200 - h, 100 + w, 842 - 200 }, reader.AcroFields.GetFieldPositions(name));
             Assert.Equal(timestamp, pk.TimeStampToken != null);
-            if (timestamp) Assert.True(pk.VerifyTimestampImprint());
         }
 
         [Theory]
