@@ -1,8 +1,8 @@
 #!/bin/bash
 # Builds everything and runs the tests under Mono inside Xvfb; installs what is missing first.
 cd "$(dirname "$0")/.."
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v pdftoppm >/dev/null || ! [ -e /usr/lib/mono/4.5/System.Windows.Forms.dll ]; then
-    apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libmono-system-windows-forms4.0-cil xvfb xauth poppler-utils || exit 1
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v pdftoppm >/dev/null || ! [ -e /usr/lib/mono/4.5/System.Windows.Forms.dll ] || ! [ -e /usr/share/fonts/truetype/dejavu/DejaVuSans.ttf ]; then
+    apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libmono-system-windows-forms4.0-cil xvfb xauth poppler-utils fonts-dejavu-core || exit 1
 fi
 dotnet build calraTia.sln -c Release || exit 1
 export MONO_IOMAP=all TEMP="$(mktemp -d)"
