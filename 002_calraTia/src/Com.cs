@@ -723,7 +723,7 @@ namespace calraTia
                         smtp.Send(mail);
                     }
                 } catch (Exception e) {
-                    throw new ResponseException("XMail001", null, e.Message);
+                    throw new ResponseException("XMail001", e.Message, response.resp);
                 }
             } catch (ResponseException re) {
                 response = new Response(re);

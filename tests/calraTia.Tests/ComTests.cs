@@ -75,7 +75,9 @@ namespace calraTia.Tests
                 string input = Request, code = null, text = null;
                 Mail(port, ref input, ref code, ref text);
                 Assert.Equal("XMail001", code);
-                Assert.StartsWith("Dokument se nepodařilo odeslat e-mailem", text);
+                Assert.StartsWith("Dokument se nepodařilo odeslat e-mailem: ", text);
+                Assert.NotEqual("Dokument se nepodařilo odeslat e-mailem: ", text);
+                Assert.Contains("TESTER-test/2009/RCH_GCC01A", input);
 
                 input = "<neni xml";
                 Mail(port, ref input, ref code, ref text);
