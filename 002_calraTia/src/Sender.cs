@@ -121,8 +121,10 @@ namespace calraTia
                     {
                         throw new ResponseException("X990001", null, readData);
                     }
-                    // Only a successfully parsed reply ends the loop. After a WebException, exc
-                    // and ert stay set for the fallback result.
+                    // Only a successfully parsed reply ends the loop; an earlier pass's WebException
+                    // no longer counts, so only an Error or Fault in this reply sets exc and ert below.
+                    exc = null;
+                    ert = null;
                     rep = false;
                 }
                 catch (WebException ex)

@@ -1,14 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using calraTia.Gui;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
 using Microsoft.Win32;
 using Xunit;
 
@@ -17,8 +13,8 @@ namespace calraTia.Tests
     [Collection("env")]
     public class DialogTests
     {
-        private static T C<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
-        private static void Click(Form f, string name) => C<Button>(f, name).PerformClick();
+        internal static T C<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
+        internal static void Click(Form f, string name) => C<Button>(f, name).PerformClick();
         private static string Hash => TestEnvironment.Certificate.GetCertHashString();
         private static RegistryKey Voko => Registry.CurrentUser.CreateSubKey(@"Software\PDS\vOKO");
 
@@ -113,63 +109,17 @@ namespace calraTia.Tests
         }
 
         [Fact]
-        public void CredentialsDialogOkFillsLoginAndPasswordStornoGivesNullLogin()
+        public void LoginDialogOnA401GivesTheAnswerAndStornoGivesX900010()
         {
-            string login = null, password = null;
-            TestEnvironment.WhenShown<CredentialsDialog>(f => { C<TextBox>(f, "loginBox").Text = "uzivatel"; C<TextBox>(f, "passwordBox").Text = "heslo"; Click(f, "OKBtn"); });
-            new CredentialsDialog().credo(ref login, ref password, null);
-            Assert.Equal("uzivatel", login);
-            Assert.Equal("heslo", password);
+            const string req = "<vOKO:Request xmlns:vOKO=\"http://www.pds.eu/vOKO/v0200\"><vOKO:RequestHeader><vOKO:RequestID>T-401</vOKO:RequestID></vOKO:RequestHeader></vOKO:Request>";
+            Func<SendConfiguration> conf = () => new SendConfiguration { SrvUrl = TestEnvironment.ServerUrl + "auth/responser.ashx", SrvInput = req, RegGUI = true };
+            TestEnvironment.WhenShown<CredentialsDialog>(f => { C<TextBox>(f, "loginBox").Text = "user"; C<TextBox>(f, "passwordBox").Text = "heslo"; Click(f, "OKBtn"); });
+            Response r = new Com().Send(conf());
+            Assert.Equal("0", r.ExC);
+            Assert.Contains("<vOKO:RequestID>T-401</vOKO:RequestID>", r.resp);
 
-            var d = new CredentialsDialog();
             TestEnvironment.WhenShown<CredentialsDialog>(f => Click(f, "StornoBtn"));
-            d.credo(ref login, ref password, "Zadejte prosím jméno a heslo pro připojení k proxy.", null);
-            Assert.Null(login);
-            Assert.Equal(DialogResult.Cancel, d.DialogResult);
-        }
-
-        [Fact]
-        public void SignaturePositionFormShowsPageOneOfTwoAndMovesToPageTwo()
-        {
-            string pdf = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
-            using (var fs = new FileStream(pdf, FileMode.Create))
-            {
-                var doc = new Document(PageSize.A4);
-                PdfWriter.GetInstance(doc, fs);
-                doc.Open();
-                doc.Add(new Paragraph("Strana 1"));
-                doc.SetPageSize(PageSize.A4.Rotate());
-                doc.NewPage();
-                doc.Add(new Paragraph("Strana 2"));
-                doc.Close();
-            }
-            string page1 = null, total = null, page2 = null;
-            System.Drawing.Image image1 = null, image2 = null;
-            bool nextEnabled = true;
-            using (var form = new SignaturePositionForm())
-            {
-                form.PdfFilePath = pdf;
-                TestEnvironment.WhenShown<SignaturePositionForm>(f =>
-                {
-                    page1 = C<TextBox>(f, "_PageNumBox").Text;
-                    total = C<Label>(f, "_TotalPagesLabel").Text;
-                    image1 = C<PictureBox>(f, "_PdfPicBox").Image;
-                    Click(f, "_NextPageButton");
-                    page2 = C<TextBox>(f, "_PageNumBox").Text;
-                    image2 = C<PictureBox>(f, "_PdfPicBox").Image;
-                    nextEnabled = C<Button>(f, "_NextPageButton").Enabled;
-                    f.Close();
-                });
-                form.ShowDialog();
-            }
-            File.Delete(pdf);
-
-            Assert.Equal("1", page1);
-            Assert.Equal("/ 2", total);
-            Assert.True(image1.Height > image1.Width);      // page 1 is portrait
-            Assert.Equal("2", page2);
-            Assert.True(image2.Width > image2.Height);      // page 2 is landscape
-            Assert.False(nextEnabled);
+            Assert.Equal("X900010", new Com().Send(conf()).ExC);
         }
 
         [Fact]

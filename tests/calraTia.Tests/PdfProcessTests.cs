@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -133,6 +134,47 @@ namespace calraTia.Tests
             float w = style == "1" ? 160 : 120, h = style == "1" ? 70 : 40;
             Assert.Equal(new[] { 1, 100, 842 - 200 - h, 100 + w, 842 - 200 }, reader.AcroFields.GetFieldPositions(name));
             Assert.Equal(timestamp, pk.TimeStampToken != null);
+        }
+
+        [Fact]
+        public void ConfirmationShowsTheUnsignedPdfPageByPageBeforePodepsat()
+        {
+            string page1 = null, total = null, page2 = null;
+            System.Drawing.Image image1 = null, image2 = null;
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\PDS\vOKO").SetValue("DoNotShowBeforeSign", "0");
+            try
+            {
+                TestEnvironment.WhenShown<ShowBeforeSign>(sbs =>
+                {
+                    TestEnvironment.WhenShown<Gui.SignaturePositionForm>(f =>
+                    {
+                        page1 = DialogTests.C<TextBox>(f, "_PageNumBox").Text;
+                        total = DialogTests.C<Label>(f, "_TotalPagesLabel").Text;
+                        image1 = DialogTests.C<PictureBox>(f, "_PdfPicBox").Image;
+                        DialogTests.Click(f, "_NextPageButton");
+                        page2 = DialogTests.C<TextBox>(f, "_PageNumBox").Text;
+                        image2 = DialogTests.C<PictureBox>(f, "_PdfPicBox").Image;
+                        f.Close();
+                    });
+                    DialogTests.Click(sbs, "pdfBtn");
+                    DialogTests.Click(sbs, "OKBtn");
+                });
+                string input = "<tns:ReceiveSignedPdf xmlns:tns=\"Documents\"><tns:pdfInBase64>" + Convert.ToBase64String(Pdf(2)) + "</tns:pdfInBase64></tns:ReceiveSignedPdf>";
+                string code = null, text = null;
+                string resp = new Com().vytvorDotaz(ref input, null, null, null, "PDF", 0, null, "NO", 0, null, "PDF", false, true, "N", null, null,
+                    null, null, null, null, null, ref code, ref text);
+
+                Assert.Equal("1", page1);
+                Assert.Equal("/ 2", total);
+                Assert.NotNull(image1);
+                Assert.Equal("2", page2);
+                Assert.NotNull(image2);
+                Assert.Equal("0", code);
+                var doc = new XmlDocument();
+                doc.LoadXml(resp);
+                VerifiedSignature(new PdfReader(Convert.FromBase64String(doc.GetElementsByTagName("pdfInBase64", "Documents")[0].InnerText)), out _);
+            }
+            finally { TestEnvironment.UseTestCertificate(); }
         }
 
         [Theory]

@@ -79,7 +79,7 @@ namespace calraTia.Internal
 			string arguments = string.Format("-png -f {0} -l {0} -scale-to {1}", page, scaleTo);
             bool printFile = !string.IsNullOrEmpty(inputFile);
             if (printFile)
-                arguments = arguments + " \"" + inputFile + "\"";
+                arguments = arguments + " \"" + inputFile.Replace('\\', Path.DirectorySeparatorChar) + "\"";
 
 			// execute the pdf rendering utility to render files
 			Process process = Process.Start(
