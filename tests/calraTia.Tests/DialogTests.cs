@@ -16,7 +16,7 @@ namespace calraTia.Tests
         internal static T C<T>(Form f, string name) where T : Control => (T)f.Controls.Find(name, true)[0];
         internal static void Click(Form f, string name) => C<Button>(f, name).PerformClick();
         private static string Hash => TestEnvironment.Certificate.GetCertHashString();
-        private static RegistryKey Voko => Registry.CurrentUser.CreateSubKey(@"Software\PDS\vOKO");
+        internal static RegistryKey Voko => Registry.CurrentUser.CreateSubKey(@"Software\PDS\vOKO");
 
         /// <summary>Picks the test certificate in CertSelect (ticking "Zapamatovat certifikát" when offered) and presses OK.</summary>
         private static void PickTestCertificate(CertSelect cs)

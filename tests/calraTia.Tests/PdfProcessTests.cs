@@ -141,7 +141,7 @@ namespace calraTia.Tests
         {
             string page1 = null, total = null, page2 = null;
             System.Drawing.Image image1 = null, image2 = null;
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\PDS\vOKO").SetValue("DoNotShowBeforeSign", "0");
+            DialogTests.Voko.SetValue("DoNotShowBeforeSign", "0");
             try
             {
                 TestEnvironment.WhenShown<ShowBeforeSign>(sbs =>
