@@ -12,7 +12,7 @@ RUNNER="$TEMP/runner"
 cp -r "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472" "$RUNNER"
 mkdir -p "$RUNNER/poppler" && ln -s /usr/bin/pdftoppm "$RUNNER/poppler/pdftoppm.exe"
 timeout 1800 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$RUNNER/xunit.console.exe" \
-    tests/calraTia.Tests/bin/Release/net48/calraTia.Tests.dll -noshadow -parallel none -xml "$RESULT" "$@"
+    tests/calraTia.Tests/bin/Release/net48/calraTia.Tests.dll -noshadow -parallel none -xml "$RESULT" -verbose "$@"
 code=$?
 if [ -f "$RESULT" ]; then
     python3 - "$RESULT" <<'PY'

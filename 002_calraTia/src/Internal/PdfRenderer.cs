@@ -135,6 +135,7 @@ namespace calraTia.Internal
 			else
 			{
 				process.WaitForExit();
+				outputStreamReader.WaitForFinish(null);
 			}
 
 			// check processes exit code
