@@ -67,11 +67,13 @@ namespace calraTia
                             continue;
                         }
                         // vložit přílohu
-                        FileStream   fsNew = new FileStream(tempDir+@"\"+name, FileMode.OpenOrCreate, FileAccess.Write);
-                        BinaryWriter bwNew = new BinaryWriter(fsNew);
-                        bwNew.Write(Convert.FromBase64String(af.Content));
-                        bwNew.Close();
-                        fsNew.Close();
+                        using (FileStream fsNew = new FileStream(tempDir+@"\"+name, FileMode.Create, FileAccess.Write))
+                        {
+                            BinaryWriter bwNew = new BinaryWriter(fsNew);
+                            bwNew.Write(Convert.FromBase64String(af.Content));
+                            bwNew.Close();
+                            fsNew.Close();
+                        }
                     }
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Security;
 using System.Xml;
 using System.Xml.XPath;
 using System.IO;
@@ -22,7 +23,8 @@ namespace calraTia
 
         public int GetInterfaceSafetyOptions( ref Guid riid,  out int pdwSupportedOptions,  out int pdwEnabledOptions)
         {
-            ObjectSafetyOptions InterfaceSafetyOptions = ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_CALLER | ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            // Reads local files and signs under the user's identity, so it is safe for no untrusted caller or data.
+            ObjectSafetyOptions InterfaceSafetyOptions = 0;
             pdwSupportedOptions = (int)InterfaceSafetyOptions;
             pdwEnabledOptions = (int)InterfaceSafetyOptions;
             return 0;
@@ -30,7 +32,8 @@ namespace calraTia
 
         public int SetInterfaceSafetyOptions( ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
-            return 0;
+            // E_FAIL when a host asks for an option: none is supported.
+            return (dwOptionSetMask & dwEnabledOptions) == 0 ? 0 : unchecked((int)0x80004005);
         }
 
         public enum ObjectSafetyOptions
@@ -141,6 +144,7 @@ namespace calraTia
             conf.SrvLogin    = srvLogin;
             conf.SrvPwd      = srvPwd;
             conf.RegGUI      = regGUI;
+            conf.Owner       = owner;
             conf.ProxyURL    = proxyUri;
             conf.ProxyPort   = proxyPort;
             Response response = Send(conf);
@@ -331,14 +335,14 @@ namespace calraTia
             query += @"<SOAP:Envelope xmlns:SOAP=""http://schemas.xmlsoap.org/soap/envelope/"">";
             query += @"<SOAP:Body>";
             query += @"<vOKO:Request id=""vOKO"" dateTime=""" + DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss") + @""" vOKOid=""" + conf.FormType + @""" xmlns:vOKO=""http://vOKOserver/vOKO/XSD/vOKO/v0100"" >";
-            query += @"<vOKO:UIDkey userID="""" ldapCN=""" + this._FindValue(input, conf.LdapCnXpath) + @""" addressAD=""default"" certificateSN="""" />";
+            query += @"<vOKO:UIDkey userID="""" ldapCN=""" + SecurityElement.Escape(this._FindValue(input, conf.LdapCnXpath)) + @""" addressAD=""default"" certificateSN="""" />";
             query += @"<vOKO:DataRequest recordCount=""1"" responseLang=""CZE"">";
             query += @"<EPO:REQUEST adviceExt=""xml"" xsi:schemaLocation=""http://vOKOserver/vOKO/XSD/EPO/v0100 http://vOKOserver/vOKO/XSD/EPO/v0100/EPO.xsd"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:EPO=""http://vOKOserver/vOKO/XSD/EPO/v0100"">";
             query += @"<EPO:ReqRecord id=""record"" number=""1"">";
-            query += @"<EPO:IDPODANI>" + this._FindValue(input, conf.IdPodaniXpath) + @"</EPO:IDPODANI>";
-            query += @"<EPO:SUBJEKTID>" + this._FindValue(input, conf.SzrIdXpath) + @"</EPO:SUBJEKTID>";
+            query += @"<EPO:IDPODANI>" + SecurityElement.Escape(this._FindValue(input, conf.IdPodaniXpath)) + @"</EPO:IDPODANI>";
+            query += @"<EPO:SUBJEKTID>" + SecurityElement.Escape(this._FindValue(input, conf.SzrIdXpath)) + @"</EPO:SUBJEKTID>";
             query += @"<EPO:FORM CODE=""" + conf.FormType + @""">";
-            query += srvInput;
+            query += input.DocumentElement.OuterXml;
             query += @"</EPO:FORM>";
             query += @"</EPO:ReqRecord>";
             query += @"</EPO:REQUEST>";
@@ -799,6 +803,7 @@ namespace calraTia
                         return nav2.Value.Trim();
                     }
                 } catch {
+                    throw;
                 }
             
             }catch{

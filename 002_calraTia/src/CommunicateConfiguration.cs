@@ -233,9 +233,14 @@ namespace calraTia
             set { EnvelopeAsString = value; }
         }
 
-        public bool ShouldSerializeEnvelope()
+        public bool ShouldSerializeEnvelopeAsString()
         {
             return Envelope != null;
+        }
+
+        public bool ShouldSerializeEnvelopeTypeAsString()
+        {
+            return ShouldSerializeEnvelopeAsString();
         }
 
         [XmlElement("appendIAA")]

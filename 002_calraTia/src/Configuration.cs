@@ -41,6 +41,15 @@ namespace calraTia
         public Nullable<int> SmtpPort;
 
         /// <summary>
+        /// Jméno a heslo pro server časových razítek.
+        /// </summary>
+        [System.Xml.Serialization.XmlElement("tsLogin")]
+        public string TsLogin = "login";
+
+        [System.Xml.Serialization.XmlElement("tsPassword")]
+        public string TsPassword = "heslo";
+
+        /// <summary>
         /// Zda serializovat atribut {@link #ProxyPort}.
         /// </summary>
         /// <return>true pokud serializovat.</return>
@@ -72,7 +81,8 @@ namespace calraTia
                 if (!Directory.Exists(Configuration.configPath(false))) {
                     Directory.CreateDirectory(Configuration.configPath(false));
                 }
-                doc.Save(Configuration.configPath(true));
+                // An existing file that cannot be read is left as it is.
+                if (!File.Exists(Configuration.configPath(true))) doc.Save(Configuration.configPath(true));
             }
 
             XmlSerializer serializer = new XmlSerializer(typeof(Configuration), null, new Type[0], new XmlRootAttribute("vOKOINI"), "http://vOKOserver/vOKO/XSD/vOKO/v0100");

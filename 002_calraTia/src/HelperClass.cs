@@ -27,14 +27,15 @@ namespace calraTia
 
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
-            int _Ret = 0; // S_OK
+            int _Ret = (dwOptionSetMask & dwEnabledOptions) == 0 ? 0 : unchecked((int)0x80004005); // S_OK, or E_FAIL: no option is supported
             return _Ret;
         }
 
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
             int _Ret = 0;// S_OK
-            ObjectSafetyOptions _Options = ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_CALLER | ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            // Returns the contents of any file it is given, so it is safe for no untrusted caller or data.
+            ObjectSafetyOptions _Options = 0;
             pdwSupportedOptions = (int)_Options;
             pdwEnabledOptions = (int)_Options;
             return _Ret;
@@ -55,7 +56,7 @@ namespace calraTia
             {
                 string _Ret = null;
                 byte[] bsPdf;
-                using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {

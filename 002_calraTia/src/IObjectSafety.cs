@@ -10,7 +10,7 @@ namespace calraTia
     /// </summary>
     [ComImport()]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [GuidAttribute("E8DB671F-34EB-4046-89B4-4DB73BE4C48A")]
+    [GuidAttribute("CB5BDC81-93C1-11CF-8F20-00805F2CD064")]
     interface IObjectSafety
     {
         /// <summary>

@@ -415,9 +415,11 @@ namespace calraTia
 					_ReFillList(this.SystemId);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
-				MessageBox.Show("Pro úpravu musíte označit některou z výše uvedených identit.");
+				// Nothing selected, or the removal failed; the list is read again either way.
+				MessageBox.Show(this.IdentittySel.SelectedItems.Count == 0 ? "Pro úpravu musíte označit některou z výše uvedených identit." : "Identitu se nepodařilo smazat: " + ex.Message);
+				_ReFillList(this.SystemId);
 			}
 		}
 	}

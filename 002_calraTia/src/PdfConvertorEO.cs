@@ -41,7 +41,7 @@ namespace calraTia
                     string pdfContent;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        string nsPattern = " xmlns=\".*\"";
+                        string nsPattern = " xmlns=\"[^\"]*\"";
                         var nsRegex = new System.Text.RegularExpressions.Regex(nsPattern);
                         string outerXML = nsRegex.Replace(xmldoc.OuterXml, "");
                         
@@ -193,6 +193,8 @@ namespace calraTia
                                 timestampHashAlgorithm,
                                 visibleSigner); //visible signer parameters
                 }
+                // SignPdf gives no PDF when the user cancels a warning before signing.
+                if (signedPdfBase64 == null) throw new ResponseException("X111111");
                 pdfNode.InnerText = signedPdfBase64;
             }
         }
@@ -218,10 +220,11 @@ namespace calraTia
                     switch (paramNode.LocalName)
                     {
                         case "style":
-                            Int32.TryParse(paramNode.InnerText, out style);
+                            int parsed;
+                            if (Int32.TryParse(paramNode.InnerText, out parsed)) style = parsed;
                             break;
                         case "pageNumber":
-                            Int32.TryParse(paramNode.InnerText, out pageNumber);
+                            if (Int32.TryParse(paramNode.InnerText, out parsed)) pageNumber = parsed;
                             break;
                         case "coordX":
                             Single.TryParse(paramNode.InnerText,
@@ -237,18 +240,18 @@ namespace calraTia
                             break;
                         case "sizeX":
                             Single temp;
-                            Single.TryParse(paramNode.InnerText,
+                            if (Single.TryParse(paramNode.InnerText,
                                 System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite | System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint,
                                 System.Globalization.CultureInfo.InvariantCulture,
-                                out temp);
-                            sizeX = (float?)temp;
+                                out temp))
+                                sizeX = (float?)temp;
                             break;
                         case "sizeY":
-                            Single.TryParse(paramNode.InnerText,
+                            if (Single.TryParse(paramNode.InnerText,
                                 System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite | System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint,
                                 System.Globalization.CultureInfo.InvariantCulture,
-                                out temp);
-                            sizeY = (float?)temp;
+                                out temp))
+                                sizeY = (float?)temp;
                             break;
                         case "organizationTextReplace":
                             XmlAttribute replaceFrom = (XmlAttribute)paramNode.Attributes["from"];

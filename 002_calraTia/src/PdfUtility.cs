@@ -33,8 +33,9 @@ namespace calraTia
             // Finish's index depends on this offset, so new servers go from row 1 on.
             tsProfiles = new string[2, 3];
             tsProfiles[1, 0] = "https://tsa-proxy.example/EPO/TsProxy/TspProxy.aspx";
-            tsProfiles[1, 1] = "login";
-            tsProfiles[1, 2] = "heslo";
+            Configuration settings = Configuration.Create();
+            tsProfiles[1, 1] = settings.TsLogin;
+            tsProfiles[1, 2] = settings.TsPassword;
         }
 
         /// <summary>

@@ -224,8 +224,8 @@ namespace calraTia
                 _CleanXml(_XmlDoc);
 
                 // Wrapping replaces _XmlDoc's content. In the SOW case with signing, the document
-                // is signed here already, and Sign() later has no VOKO or SHA512HASH work unless
-                // SecSign also matches one of those.
+                // is signed here already, and Sign() later has no VOKO, VOKO512 or SHA512HASH work
+                // unless SecSign also matches one of those.
                 _ProcessEnvelope();
 
                 if (Conf.AddFiles != null) (new AddedFiles()).Save(Conf.AddFiles, TempPath);
@@ -260,7 +260,8 @@ namespace calraTia
                             // there is no such element, indexing [0] returns null and the
                             // InnerText access throws, which surfaces as X100015.
                             var guid = _XmlDoc.GetElementsByTagName("guid", "Documents")[0].InnerText;
-                            TSdata = new string[,] { { Conf.AdditionalParams.TimeStampUrl + (string.IsNullOrEmpty(guid) ? null : "?guid=" + guid), "login", "heslo" } };
+                            Configuration settings = Configuration.Create();
+                            TSdata = new string[,] { { Conf.AdditionalParams.TimeStampUrl + (string.IsNullOrEmpty(guid) ? null : "?guid=" + guid), settings.TsLogin, settings.TsPassword } };
                             // A PDF time stamp is requested only when a guid was found; DoTS alone
                             // covers the case of a URL without a guid.
                             DoPdfTS = !string.IsNullOrEmpty(guid);
@@ -277,8 +278,8 @@ namespace calraTia
                 }
                 else
                 {
-                    // Only VOKO and SHA512HASH do work in Sign(). Other SecSign values leave the
-                    // document unchanged.
+                    // Only VOKO, VOKO512 and SHA512HASH do work in Sign(). Other SecSign values leave
+                    // the document unchanged.
                     Sign(_XmlDoc);
                 }
 
@@ -315,10 +316,12 @@ namespace calraTia
             switch (Conf.SecSign)
             {
                 case SecSign.VOKO:
+                case SecSign.VOKO512:
                     var vokoSoapSec = new VokoSoapSec
                     {
                         Action = Conf.SrvUrl,
-                        To = Conf.SrvUrl
+                        To = Conf.SrvUrl,
+                        HashAlgorithm = Conf.SecSign == SecSign.VOKO512 ? Pds.Crypto.SigHashAlgorithm.SHA512 : Pds.Crypto.SigHashAlgorithm.SHA256
                     };
                     vokoSoapSec.PerformSoapSecurity(xmldoc, _Cert);
                     break;
@@ -543,9 +546,9 @@ namespace calraTia
         {
             try
             {
-                // Removing a child while iterating ChildNodes can end the loop early or throw. Any
-                // error is swallowed and the document is returned as it is.
-                foreach (XmlNode node in xmldoc.ChildNodes)
+                // The loop runs over a copy of ChildNodes, so removing a child does not end it
+                // early. Any error is swallowed and the document is returned as it is.
+                foreach (XmlNode node in xmldoc.ChildNodes.Cast<XmlNode>().ToList())
                 {
                     if (node.NodeType == XmlNodeType.XmlDeclaration || node.NodeType == XmlNodeType.ProcessingInstruction)
                         xmldoc.RemoveChild(node);

@@ -37,9 +37,9 @@ namespace calraTia
             Header = CreateHeader();
             Body = CreateBody();
 
-            // The payload is inserted as markup text under Body, so any XML declaration in the
-            // source document ends up inside Body.
-            Body.InnerXml = xmldoc.OuterXml;
+            // The payload's root element is inserted as markup text under Body; an XML declaration
+            // of the source document stays out, as it may not stand inside an element.
+            Body.InnerXml = xmldoc.DocumentElement.OuterXml;
             PreserveWhitespace = true;
         }
 

@@ -75,13 +75,15 @@ namespace calraTia
             {
                 // Any missing key on this path (no Identity key, unknown systemId) ends in the
                 // catch, so callers get null rather than an empty list.
-                var ident = mujklic.OpenSubKey("Identity")
-                    .OpenSubKey(systemId);
-                var identityKeys = ident.GetSubKeyNames().Select(keyName => new { keyName, key = ident.OpenSubKey(keyName) });
-                // Each subkey name becomes one identity; an existing systemId key with no subkeys
-                // returns an empty list.
-                var identities = identityKeys.Select(item => new VokoRegistryIdentity(systemId, item.keyName)).ToList();                
-                return identities;
+                using (var identityRoot = mujklic.OpenSubKey("Identity"))
+                using (var ident = identityRoot.OpenSubKey(systemId))
+                {
+                    var identityKeys = ident.GetSubKeyNames().Select(keyName => new { keyName, key = ident.OpenSubKey(keyName) });
+                    // Each subkey name becomes one identity; an existing systemId key with no subkeys
+                    // returns an empty list.
+                    var identities = identityKeys.Select(item => { item.key.Close(); return new VokoRegistryIdentity(systemId, item.keyName); }).ToList();
+                    return identities;
+                }
             }
             catch
             {
@@ -96,12 +98,11 @@ namespace calraTia
         /// <param name="identity">klíč v podklíči systemID jehož subklíč se má odstranit</param>
         public void RemoveIdentity(string systemId, string identity)
         {
-            // This appends to registryPath on every call, so a second call on the same instance
-            // builds the path from the already extended value.
-            registryPath = registryPath + "\\Identity\\" + systemId;
-            RegistryKey regKey = classesRoot.CreateSubKey(registryPath);
-            // Deletes the identity key and everything under it.
-            regKey.DeleteSubKeyTree(identity);
+            using (RegistryKey regKey = classesRoot.CreateSubKey(registryPath + "\\Identity\\" + systemId))
+            {
+                // Deletes the identity key and everything under it.
+                regKey.DeleteSubKeyTree(identity);
+            }
         }
     }
 
@@ -112,6 +113,7 @@ namespace calraTia
             // CreateSubKey opens the key or creates it, so constructing an identity for a name
             // that does not exist leaves an empty key behind.
             registryPath = registryPath + "\\Identity\\" + systemId + "\\" + identValue;
+            if (mujklic != null) mujklic.Close();
             mujklic = classesRoot.CreateSubKey(registryPath);
         }
 

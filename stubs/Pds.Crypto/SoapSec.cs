@@ -13,7 +13,7 @@ namespace Pds.Crypto.SoapSec
 {
     /// <summary>
     /// WS-Security: do SOAP Header (chybí-li, vytvoří se) přidá wsse:Security s certifikátem jako
-    /// BinarySecurityToken a XML podpisem (exc-c14n, RSA-SHA256) nad Body a dalšími hlavičkami.
+    /// BinarySecurityToken a XML podpisem (exc-c14n, RSA-SHA256 nebo RSA-SHA512) nad Body a dalšími hlavičkami.
     /// </summary>
     public class SoapSec
     {
@@ -23,6 +23,10 @@ namespace Pds.Crypto.SoapSec
         private const string X509TokenType = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3";
         private const string Base64Encoding = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary";
         private const string RsaSha256 = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
+        private const string RsaSha512 = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha512";
+
+        /// <summary>SHA512 podepisuje RSA-SHA512 s otisky SHA-512, jinak RSA-SHA256 s otisky SHA-256.</summary>
+        public SigHashAlgorithm HashAlgorithm { get; set; } = SigHashAlgorithm.SHA256;
 
         public virtual void PerformSoapSecurity(XmlDocument envelope, X509Certificate2 cert)
         {
@@ -61,11 +65,12 @@ namespace Pds.Crypto.SoapSec
             WsuSignedXml signedXml = new WsuSignedXml(envelope);
             signedXml.SigningKey = cert.GetRSAPrivateKey();
             signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
-            signedXml.SignedInfo.SignatureMethod = RsaSha256;
+            bool sha512 = HashAlgorithm == SigHashAlgorithm.SHA512;
+            signedXml.SignedInfo.SignatureMethod = sha512 ? RsaSha512 : RsaSha256;
             foreach (string id in ids)
             {
                 Reference reference = new Reference("#" + id);
-                reference.DigestMethod = SignedXml.XmlDsigSHA256Url;
+                reference.DigestMethod = sha512 ? SignedXml.XmlDsigSHA512Url : SignedXml.XmlDsigSHA256Url;
                 reference.AddTransform(new XmlDsigExcC14NTransform());
                 signedXml.AddReference(reference);
             }

@@ -25,7 +25,7 @@ namespace calraTia.Tests
         }
 
         /// <summary>Runs act with APPDATA pointing at a new folder whose vOKO\vOKO.xml holds settings (none: no file).</summary>
-        private static void WithAppData(string settings, Action<string> act)
+        internal static void WithAppData(string settings, Action<string> act)
         {
             string appData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(appData, "vOKO"));
@@ -102,6 +102,13 @@ namespace calraTia.Tests
                 Assert.Equal(2525, conf.getSMTPport());
                 Assert.Equal("proxy.example.cz", conf.getProxyAddress());
                 Assert.Equal(3128, conf.getProxyPort());
+            });
+            // a file that cannot be read keeps its settings for the user to mend
+            WithAppData("<vOKO:smtpAddress>smtp.example.cz", dir =>
+            {
+                string file = Path.Combine(dir, "vOKO", "vOKO.xml"), before = File.ReadAllText(file);
+                Assert.Null(Configuration.Create().getSMTPaddress());
+                Assert.Equal(before, File.ReadAllText(file));
             });
         }
 

@@ -20,8 +20,8 @@ namespace calraTia.Tests
             "<p>Žadatel: <xsl:value-of select=\"//tns:jmeno\"/></p><table border=\"1\"><tr><td>Obec</td><td><xsl:value-of select=\"//tns:obec\"/></td></tr></table>" +
             "<img src=\"logo.png\"/></body></html></xsl:template></xsl:stylesheet>";
         private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAQAAAACCAIAAADwyuo0AAAAEElEQVR4nGM4wcAARwzIHABXmgZBuV9YqwAAAABJRU5ErkJggg==";
-        private const string Form = "<eSPI:Request xmlns:eSPI=\"http://www.pds.eu/vOKO/v0200/eSPI\" xmlns:tns=\"Documents\"><tns:form><tns:jmeno>Karel Zkouška</tns:jmeno>" +
-            "<tns:obec>Čáslav</tns:obec></tns:form><eSPI:DocumentPDF/></eSPI:Request>";
+        private const string Form = "<eSPI:Request xmlns:eSPI=\"http://www.pds.eu/vOKO/v0200/eSPI\" xmlns:tns=\"Documents\"><tns:form><form_onload xmlns=\"Ual01-4\" typ=\"A\"/>" +
+            "<tns:jmeno>Karel Zkouška</tns:jmeno><tns:obec kod=\"534005\">Čáslav</tns:obec></tns:form><eSPI:DocumentPDF/></eSPI:Request>";
 
         private static string AddFiles(string xslt)
         {
@@ -91,7 +91,10 @@ namespace calraTia.Tests
         public void FormIsRenderedThroughTheAddedXsltSignedAndEmbedded()
         {
             var resp = new XmlDocument();
-            resp.LoadXml(Create(Form, AddFiles(Xslt), null));
+            var closer = TestEnvironment.WhenShown<System.Windows.Forms.Form>(f => f.Close());   // a failed conversion's message box
+            string created = Create(Form, AddFiles(Xslt), null);
+            closer.Abort();
+            resp.LoadXml(created);
             var ns = new XmlNamespaceManager(resp.NameTable);
             ns.AddNamespace("eSPI", "http://www.pds.eu/vOKO/v0200/eSPI");
             XmlElement file = (XmlElement)resp.SelectSingleNode("//eSPI:DocumentPDF/eSPI:File", ns);
@@ -169,6 +172,7 @@ namespace calraTia.Tests
                 Assert.NotNull(image1);
                 Assert.Equal("2", page2);
                 Assert.NotNull(image2);
+                Assert.Throws<ArgumentException>(() => image1.Width);   // the first page's image is released
                 Assert.Equal("0", code);
                 var doc = new XmlDocument();
                 doc.LoadXml(resp);

@@ -23,7 +23,6 @@ namespace calraTia.Tests
         private const string WsseNs = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd";
         private const string WsuNs = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
         private const string WsaNs = "http://www.w3.org/2005/08/addressing";
-        private const string TsaUrl = "http://localhost:49207/tsa";
 
         private static XmlDocument CreateQuery(CommunicateConfiguration conf, string input = Input)
         {
@@ -63,17 +62,20 @@ namespace calraTia.Tests
             }
         }
 
-        [Fact]
-        public void VokoQueryIsSignedWithAddressingHeaders()
+        [Theory]
+        [InlineData(SecSign.VOKO, "rsa-sha256")]
+        [InlineData(SecSign.VOKO512, "rsa-sha512")]
+        public void VokoQueryIsSignedWithAddressingHeaders(SecSign secSign, string signatureMethod)
         {
             const string url = "https://vokoserver.example/ws/dotaz";
-            XmlDocument doc = CreateQuery(new CommunicateConfiguration { SecSign = SecSign.VOKO, Envelope = Envelope.SOA, SrvUrl = url });
+            XmlDocument doc = CreateQuery(new CommunicateConfiguration { SecSign = secSign, Envelope = Envelope.SOA, SrvUrl = url });
             XmlElement header = SoapChild(doc.DocumentElement, "Header");
             XmlElement action = (XmlElement)header.GetElementsByTagName("Action", WsaNs)[0];
             XmlElement to = (XmlElement)header.GetElementsByTagName("To", WsaNs)[0];
             Assert.Equal(url, to.InnerText);
             Assert.Equal(url, action.InnerText);
             AssertSoapSigned(doc, SoapChild(doc.DocumentElement, "Body"), action, to);
+            Assert.EndsWith(signatureMethod, ((XmlElement)Signature(doc).GetElementsByTagName("SignatureMethod", SignedXml.XmlDsigNamespaceUrl)[0]).GetAttribute("Algorithm"));
         }
 
         [Fact]
@@ -173,7 +175,7 @@ namespace calraTia.Tests
             string once = SignPdf(MakePdf(true));
             string asked = null;
             TestEnvironment.WhenShown<Form>(f => { asked = f.Text; f.DialogResult = DialogResult.Cancel; });
-            Assert.Equal("", SignPdf(once));
+            Assert.Equal("X111111", Assert.Throws<ResponseException>(() => SignPdf(once)).ErrCode);
             Assert.Equal("Pozor", asked);
         }
 
@@ -181,7 +183,10 @@ namespace calraTia.Tests
         public void TimestampServerOfTheRequestStampsTheSignatureWithItsOwnHash()
         {
             // iTextSharp checks the imprint only with SHA-1, so the timestamp hash is set to that.
-            string signed = SignPdf(MakePdf(false), configure: c => { c.TimeStampUrl = TsaUrl; c.AppendTimeStamp = true; c.TimeStampHashAlgorithm = SigHashAlgorithm.SHA1; });
+            // The server's login (the stand-in's, under /auth/) is the one in the user's settings.
+            string signed = null;
+            ComTests.WithAppData("<vOKO:tsLogin>user</vOKO:tsLogin><vOKO:tsPassword>heslo</vOKO:tsPassword>", dir =>
+                signed = SignPdf(MakePdf(false), configure: c => { c.TimeStampUrl = TestEnvironment.ServerUrl + "auth/tsa"; c.AppendTimeStamp = true; c.TimeStampHashAlgorithm = SigHashAlgorithm.SHA1; }));
             PdfPkcs7 signature = Verify(signed).Values.Single();
             Assert.Equal("SHA256", signature.GetHashAlgorithm());
             Assert.Equal("1.3.14.3.2.26", signature.TimeStampToken.TimeStampInfo.MessageImprintAlgOid);

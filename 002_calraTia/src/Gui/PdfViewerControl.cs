@@ -74,8 +74,9 @@ namespace calraTia.Gui
 			}
 			catch
 			{
-				// With the reader still null, GoToPage(0) blanks the page number box and the image
+				// With the reader closed, GoToPage(0) blanks the page number box and the image
 				// before the error is rethrown.
+				this.CloseFile();
 				_TotalPages = 0;
 				_TotalPagesLabel.Text = "/ --";
 				this.GoToPage(0);
@@ -113,10 +114,14 @@ namespace calraTia.Gui
 			// Rewound so the Bitmap decodes from the first byte.
 			stream.Position = 0;
 
+			// The previous page's bitmaps are released once the new page replaces them.
+			Image previousImage = _PdfPicBox.Image;
+			if (_CurrentPageImage != null) _CurrentPageImage.Dispose();
             _CurrentPageImage = new Bitmap(stream);
 			// A Bitmap built from a stream depends on that stream, so the PictureBox gets an
 			// independent copy.
 			_PdfPicBox.Image = new Bitmap(_CurrentPageImage);
+			if (previousImage != null) previousImage.Dispose();
 		}
 
 		public PdfViewerControl()
@@ -236,6 +241,7 @@ namespace calraTia.Gui
 		{
 			if( disposing )
 			{
+				this.CloseFile();
 				if(components != null)
 				{
 					components.Dispose();

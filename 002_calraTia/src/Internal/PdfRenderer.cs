@@ -129,6 +129,7 @@ namespace calraTia.Internal
 				if (!outputStreamReader.WaitForFinish(ExecutionTimeout.Value))
 				{
 					outputStreamReader.Abort();
+					process.Close();
                     throw new Exceptions.PdfRenderingException("StdOut reader did not exit after specified timeout.");
 				}
 			}
@@ -144,6 +145,14 @@ namespace calraTia.Internal
 			{
 				process.Close();
                 throw new Exceptions.PdfRenderingException(string.Format("Rendering process finished with error code {0}\r\n{1}", exitCode, errorData.GetMessage()));
+			}
+
+			// a failed copy of the input or output leaves the image incomplete
+			Exception copyError = outputStreamReader.Error ?? (inputStreamWriter != null ? inputStreamWriter.Error : null);
+			if (copyError != null)
+			{
+				process.Close();
+				throw new Exceptions.PdfRenderingException("Copying the rendering process's data failed: " + copyError.Message);
 			}
 
 			process.Close();
@@ -177,6 +186,11 @@ namespace calraTia.Internal
 			private readonly Stream _InputStream;
 			private readonly Stream _OutputStream;
 			private Thread _CopyThread;
+
+			/// <summary>
+			/// The error that ended the copying, or null.
+			/// </summary>
+			public Exception Error { get; private set; }
 
 			/// <summary>
 			/// Create new asynchronous stream copier.
@@ -242,8 +256,9 @@ namespace calraTia.Internal
 						_OutputStream.Write(buffer, 0, bytes);
 					}
 				}
-				catch
+				catch (Exception e)
 				{
+					Error = e;
 				}
 			}
 		}
