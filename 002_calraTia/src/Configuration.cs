@@ -41,15 +41,6 @@ namespace calraTia
         public Nullable<int> SmtpPort;
 
         /// <summary>
-        /// Jméno a heslo pro server časových razítek.
-        /// </summary>
-        [System.Xml.Serialization.XmlElement("tsLogin")]
-        public string TsLogin = "login";
-
-        [System.Xml.Serialization.XmlElement("tsPassword")]
-        public string TsPassword = "heslo";
-
-        /// <summary>
         /// Zda serializovat atribut {@link #ProxyPort}.
         /// </summary>
         /// <return>true pokud serializovat.</return>

@@ -33,7 +33,7 @@ namespace calraTia
             // Finish's index depends on this offset, so new servers go from row 1 on.
             tsProfiles = new string[2, 3];
             tsProfiles[1, 0] = "https://tsa-proxy.example/EPO/TsProxy/TspProxy.aspx";
-            Configuration settings = Configuration.Create();
+            VokoRegistry settings = new VokoRegistry();
             tsProfiles[1, 1] = settings.TsLogin;
             tsProfiles[1, 2] = settings.TsPassword;
         }

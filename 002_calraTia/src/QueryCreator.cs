@@ -260,8 +260,7 @@ namespace calraTia
                             // there is no such element, indexing [0] returns null and the
                             // InnerText access throws, which surfaces as X100015.
                             var guid = _XmlDoc.GetElementsByTagName("guid", "Documents")[0].InnerText;
-                            Configuration settings = Configuration.Create();
-                            TSdata = new string[,] { { Conf.AdditionalParams.TimeStampUrl + (string.IsNullOrEmpty(guid) ? null : "?guid=" + guid), settings.TsLogin, settings.TsPassword } };
+                            TSdata = new string[,] { { Conf.AdditionalParams.TimeStampUrl + (string.IsNullOrEmpty(guid) ? null : "?guid=" + guid), _VokoRegistry.TsLogin, _VokoRegistry.TsPassword } };
                             // A PDF time stamp is requested only when a guid was found; DoTS alone
                             // covers the case of a URL without a guid.
                             DoPdfTS = !string.IsNullOrEmpty(guid);

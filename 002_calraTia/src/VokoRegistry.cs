@@ -67,6 +67,19 @@ namespace calraTia
         }
 
         /// <summary>
+        /// Jméno a heslo pro server časových razítek
+        /// </summary>
+        public string TsLogin
+        {
+            get { return @get("tsLogin") ?? "login"; }
+        }
+
+        public string TsPassword
+        {
+            get { return @get("tsPassword") ?? "heslo"; }
+        }
+
+        /// <summary>
         /// Vrátí seznam identit jako VokoRegistryIdentity
         /// </summary>
         public List<VokoRegistryIdentity> GetIdentity(string systemId)

@@ -25,7 +25,7 @@ namespace calraTia.Tests
         }
 
         /// <summary>Runs act with APPDATA pointing at a new folder whose vOKO\vOKO.xml holds settings (none: no file).</summary>
-        internal static void WithAppData(string settings, Action<string> act)
+        private static void WithAppData(string settings, Action<string> act)
         {
             string appData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(appData, "vOKO"));

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Xml;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Microsoft.Win32;
 using Pds.Crypto;
 using Xunit;
 
@@ -184,9 +185,14 @@ namespace calraTia.Tests
         {
             // iTextSharp checks the imprint only with SHA-1, so the timestamp hash is set to that.
             // The server's login (the stand-in's, under /auth/) is the one in the user's settings.
-            string signed = null;
-            ComTests.WithAppData("<vOKO:tsLogin>user</vOKO:tsLogin><vOKO:tsPassword>heslo</vOKO:tsPassword>", dir =>
-                signed = SignPdf(MakePdf(false), configure: c => { c.TimeStampUrl = TestEnvironment.ServerUrl + "auth/tsa"; c.AppendTimeStamp = true; c.TimeStampHashAlgorithm = SigHashAlgorithm.SHA1; }));
+            string signed;
+            using (RegistryKey voko = DialogTests.Voko)
+            {
+                voko.SetValue("tsLogin", "user");
+                voko.SetValue("tsPassword", "heslo");
+                try { signed = SignPdf(MakePdf(false), configure: c => { c.TimeStampUrl = TestEnvironment.ServerUrl + "auth/tsa"; c.AppendTimeStamp = true; c.TimeStampHashAlgorithm = SigHashAlgorithm.SHA1; }); }
+                finally { voko.DeleteValue("tsLogin"); voko.DeleteValue("tsPassword"); }
+            }
             PdfPkcs7 signature = Verify(signed).Values.Single();
             Assert.Equal("SHA256", signature.GetHashAlgorithm());
             Assert.Equal("1.3.14.3.2.26", signature.TimeStampToken.TimeStampInfo.MessageImprintAlgOid);
