@@ -4,9 +4,9 @@
 # proxy (so the fixed configuration address reaches it), then stops the stand-in.
 cd "$(dirname "$0")"
 command -v mono >/dev/null || { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel libmono-system-windows-forms4.0-cil || exit 1; }
-EXE=002_calraTia/bin/Release/net48/calraTia.exe
+EXE=calraTia/bin/Release/net48/calraTia.exe
 RESPONSER=stubs/Responser/bin/Release/net48/Responser.exe
-if [ ! -f "$EXE" ] || [ ! -f "$RESPONSER" ] || [ -n "$(find 002_calraTia stubs -newer "$EXE" -type f ! -path '*/bin/*' ! -path '*/obj/*' | head -1)" ]; then
+if [ ! -f "$EXE" ] || [ ! -f "$RESPONSER" ] || [ -n "$(find calraTia stubs -newer "$EXE" -type f ! -path '*/bin/*' ! -path '*/obj/*' | head -1)" ]; then
     dotnet build calraTia.sln -c Release >/dev/null || { echo "Build failed" >&2; exit 1; }
 fi
 TEMP="$(mktemp -d)"
