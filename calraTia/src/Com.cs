@@ -239,17 +239,17 @@ namespace calraTia
         public Response Communicate(string configXml, string inputXml)
         {
             Serializer<CommunicateConfiguration> s = new Serializer<CommunicateConfiguration>();
-            CommunicateConfiguration cfg = s.Deserialize(configXml, "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+            CommunicateConfiguration cfg = s.Deserialize(configXml, Constants.CONFIG_NAMESPACE_V1);
             return this.Communicate(cfg, inputXml);
         }
 
         public Response Communicate(string configXml, string inputXml, string proxyConfigXml)
         {
             Serializer<CommunicateConfiguration> s = new Serializer<CommunicateConfiguration>();
-            CommunicateConfiguration cfg = s.Deserialize(configXml, "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+            CommunicateConfiguration cfg = s.Deserialize(configXml, Constants.CONFIG_NAMESPACE_V1);
             cfg.SrvInput = inputXml;
             Serializer<ProxyConfiguration> sp = new Serializer<ProxyConfiguration>();
-            ProxyConfiguration proxy = sp.Deserialize(proxyConfigXml, "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+            ProxyConfiguration proxy = sp.Deserialize(proxyConfigXml, Constants.CONFIG_NAMESPACE_V1);
             cfg.ProxyPort = proxy.ProxyPort;
             cfg.ProxyUri  = proxy.ProxyUri;
             return this._Communicate(cfg);
@@ -359,7 +359,7 @@ namespace calraTia
             conf2.SrvUrl      = conf.SrvUrl;
             conf2.SrvInput    = query;
             conf2.ProcessType = ProcessType.XSL;
-            conf2.UidPath     = "_RegistryMode_";
+            conf2.UidPath     = Constants.UIDPATH_REGISTRYMODE;
             conf2.Envelope    = conf.Envelope;
             conf2.AppendIAA   = conf.AppendIAA;
             conf2.SystemID    = conf.SystemID;

@@ -17,7 +17,7 @@ namespace calraTia
     /// below.
     /// </summary>
     [Serializable]
-    [XmlRoot("Config")]
+    [XmlRoot(Constants.CONFIG_XML_ROOT_ELEMENT)]
     public class CommunicateConfiguration : Configuration
     {
         #region XML configuration
@@ -561,10 +561,9 @@ namespace calraTia
     }
 
     /// <summary>
-    /// The namespace must match Constants.CONFIG_NAMESPACE_V1. The base class root has no
-    /// namespace.
+    /// The base class root has no namespace.
     /// </summary>
-    [XmlRoot("Config", Namespace = "http://vOKOserver/vOKO/XSD/vOKO/v0100")]
+    [XmlRoot(Constants.CONFIG_XML_ROOT_ELEMENT, Namespace = Constants.CONFIG_NAMESPACE_V1)]
     public class CommunicateSConfiguration : CommunicateConfiguration
     {
         [XmlElement("formType")]
@@ -592,10 +591,10 @@ namespace calraTia
         /// All three lists use the element name "File". Each element goes to the list matching its
         /// namespace.
         /// </summary>
-        [XmlElement("File", Namespace = "http://vOKOserver/vOKO/XSD/vOKO/v0100")]
+        [XmlElement("File", Namespace = Constants.CONFIG_NAMESPACE_V1)]
         public List<AddFile> FilesVoko;
 
-        [XmlElement("File", Namespace = "http://www.pds.eu/vOKO/v0200")]
+        [XmlElement("File", Namespace = Constants.CONFIG_NAMESPACE_V2)]
         public List<AddFile> FilesVoko2;
 
         [XmlElement("File", Namespace = "http://www.pds.eu/vOKO/v0200/eSPI")]

@@ -67,7 +67,7 @@ namespace calraTia
                 doc.Load(file);
             }
             catch(Exception) {
-                XmlNode n = doc.CreateElement("vOKO:vOKOINI", "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+                XmlNode n = doc.CreateElement("vOKO:vOKOINI", Constants.CONFIG_NAMESPACE_V1);
                 doc.AppendChild(n);
                 if (!Directory.Exists(Configuration.configPath(false))) {
                     Directory.CreateDirectory(Configuration.configPath(false));
@@ -76,7 +76,7 @@ namespace calraTia
                 if (!File.Exists(Configuration.configPath(true))) doc.Save(Configuration.configPath(true));
             }
 
-            XmlSerializer serializer = new XmlSerializer(typeof(Configuration), null, new Type[0], new XmlRootAttribute("vOKOINI"), "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+            XmlSerializer serializer = new XmlSerializer(typeof(Configuration), null, new Type[0], new XmlRootAttribute("vOKOINI"), Constants.CONFIG_NAMESPACE_V1);
             return (Configuration)serializer.Deserialize(new XmlNodeReader(doc));
         }
 

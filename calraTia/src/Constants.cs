@@ -10,10 +10,6 @@ namespace calraTia
         public const int SEND_MAX_ATTEMPTS = 3;
         public const int REQUEST_TIMEOUT = 300000;
         public const string CONFIG_XML_ROOT_ELEMENT = "Config";
-        /// <summary>
-        /// The namespace strings are repeated as literals in the XmlRoot and XmlElement attributes,
-        /// so any change must be made there too.
-        /// </summary>
         public const string CONFIG_NAMESPACE_V1 = "http://vOKOserver/vOKO/XSD/vOKO/v0100";
         public const string CONFIG_NAMESPACE_V2 = "http://www.pds.eu/vOKO/v0200";
         public const string CONFIG_NAMESPACE_PREFIX = "vOKO";

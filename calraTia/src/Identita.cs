@@ -207,7 +207,7 @@ namespace calraTia
 		{
 			// A null or empty system id falls back to "vOKO", the same default SelectIdentity
 			// applies, so the title names the system whose identities are listed.
-			if (String.IsNullOrEmpty(systemId)) systemId = "vOKO";
+			if (String.IsNullOrEmpty(systemId)) systemId = Constants.DEFAULT_SYSTEM_ID;
 			this.Text = "Editace identit pro SystemID " + systemId;
 
 			// The returned identity is ignored here because this entry point only manages
@@ -221,7 +221,7 @@ namespace calraTia
 		/// </summary>
 		public VokoRegistryIdentity SelectIdentity(string systemId, System.Windows.Forms.IWin32Window owner)
 		{
-			if (String.IsNullOrEmpty(systemId)) systemId = "vOKO";
+			if (String.IsNullOrEmpty(systemId)) systemId = Constants.DEFAULT_SYSTEM_ID;
 			// Kept so that the add, edit and delete handlers act on the same system while the
 			// dialog is open.
 			this.SystemId = systemId;

@@ -65,7 +65,7 @@ namespace calraTia
                         HtmlToPdf.ConvertHtml(pdfContent, outfile);
 
                         pdfContentBytes = outfile.ToArray();
-                        File.WriteAllBytes(tempPath + "\\" + "Unsigned.pdf", pdfContentBytes);
+                        File.WriteAllBytes(tempPath + Constants.PDF_FILENAME, pdfContentBytes);
                     }
                 }
                 catch (ResponseException)
@@ -99,7 +99,7 @@ namespace calraTia
                     }
 
                     pdfContentBytes = Convert.FromBase64String(xmldoc.GetElementsByTagName("pdfInBase64", "Documents")[0].InnerText);
-                    File.WriteAllBytes(tempPath + "\\" + "Unsigned.pdf", pdfContentBytes);
+                    File.WriteAllBytes(tempPath + Constants.PDF_FILENAME, pdfContentBytes);
                 }
                 catch (ResponseException)
                 {

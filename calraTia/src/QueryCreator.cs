@@ -67,7 +67,7 @@ namespace calraTia
         {
             get
             {
-                return TempPath + "\\Unsigned.pdf";
+                return TempPath + Constants.PDF_FILENAME;
             }
         }
 
@@ -133,7 +133,7 @@ namespace calraTia
                 if (string.IsNullOrEmpty( __VokoNamespace))
                 {
                     string first = _XmlDoc.DocumentElement.LocalName;
-                    __VokoNamespace = @"http://vOKOserver/vOKO/XSD/vOKO/v0100";
+                    __VokoNamespace = Constants.CONFIG_NAMESPACE_V1;
                     try
                     {
                         // Any failure here, such as a Body whose first child is not an element, is
@@ -194,7 +194,7 @@ namespace calraTia
 
             // Defaults are written back into Conf, so later readers of the shared configuration
             // see "vOKO" and XSL.
-            if (string.IsNullOrEmpty(Conf.SystemID)) Conf.SystemID = "vOKO";
+            if (string.IsNullOrEmpty(Conf.SystemID)) Conf.SystemID = Constants.DEFAULT_SYSTEM_ID;
             if (Conf.ProcessType == null) Conf.ProcessType = calraTia.ProcessType.XSL;
         }
 
@@ -565,7 +565,7 @@ namespace calraTia
             {
                 // An empty systemId falls back to "vOKO"; otherwise Conf.SystemID is used, not the
                 // argument passed in.
-                systemId = string.IsNullOrEmpty(systemId) ? "vOKO" : Conf.SystemID;
+                systemId = string.IsNullOrEmpty(systemId) ? Constants.DEFAULT_SYSTEM_ID : Conf.SystemID;
 
                 var identity = _VokoRegistry.GetIdentity(systemId);
 

@@ -89,13 +89,13 @@ namespace calraTia
             XmlDocument xmlDoc = new XmlDocument();
 
             bool rep = true;
-            // The loop runs up to five times: l goes 1..5, and rep becomes false once l exceeds 3
-            // before the fifth pass. WebException retries may prompt for credentials or a
-            // certificate between passes.
+            // The loop runs up to five times: l goes 1..5, and rep becomes false once l exceeds
+            // SEND_MAX_ATTEMPTS (3) before the fifth pass. WebException retries may prompt for
+            // credentials or a certificate between passes.
             int l = 0;
             while (rep)
             {
-                if (l > 3) rep = false;
+                if (l > Constants.SEND_MAX_ATTEMPTS) rep = false;
                 l++;
 
                 HttpWebRequest request = null;
@@ -149,7 +149,7 @@ namespace calraTia
 
             // After the retries run out with no document, this reports X910098. Otherwise the last
             // stored exc is used below.
-            if (l > 3)
+            if (l > Constants.SEND_MAX_ATTEMPTS)
             {
                 if (xmlDoc == null || string.IsNullOrEmpty(xmlDoc.OuterXml))
                 {
@@ -214,8 +214,8 @@ namespace calraTia
                 request.ClientCertificates.Add(this._HttpsCertificate);
             }
             request.ContentType = "text/xml;";
-            // The timeout is 300000 ms, which is five minutes.
-            request.Timeout = 300000;
+            // Five minutes.
+            request.Timeout = Constants.REQUEST_TIMEOUT;
             if (this._IsGetRequest())
             {
                 request.Method = "GET";

@@ -28,7 +28,7 @@ namespace calraTia
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 XmlSerializerNamespaces xmlns = new XmlSerializerNamespaces();
-                xmlns.Add("vOKO", "http://vOKOserver/vOKO/XSD/vOKO/v0100");
+                xmlns.Add(Constants.CONFIG_NAMESPACE_PREFIX, Constants.CONFIG_NAMESPACE_V1);
 
                 // The prefix "vOKO" is mapped to the v0100 namespace in the output.
                 GetSerializer().Serialize(memoryStream, obj, xmlns);
@@ -61,7 +61,7 @@ namespace calraTia
             get
             {
                 // This applies to every node, including attributes and xmlns declarations.
-                return "http://vOKOserver/vOKO/XSD/vOKO/v0100";
+                return Constants.CONFIG_NAMESPACE_V1;
             }
         }
     }

@@ -7,14 +7,14 @@ namespace calraTia
     {
         public bool Success = false;
 
-        protected String registryPath = "Software\\PDS\\vOKO";
+        protected String registryPath = Constants.REGISTRY_PATH;
 
         protected RegistryKey classesRoot = Registry.CurrentUser;
         /// <summary>
         /// The key is opened read-only once per instance. It is null if the key is missing, and
         /// then get reports failure.
         /// </summary>
-        protected RegistryKey mujklic = Registry.CurrentUser.OpenSubKey("Software\\PDS\\vOKO");
+        protected RegistryKey mujklic = Registry.CurrentUser.OpenSubKey(Constants.REGISTRY_PATH);
 
         protected string get(string key)
         {
