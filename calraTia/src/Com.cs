@@ -24,9 +24,8 @@ namespace calraTia
         public int GetInterfaceSafetyOptions( ref Guid riid,  out int pdwSupportedOptions,  out int pdwEnabledOptions)
         {
             // Reads local files and signs under the user's identity, so it is safe for no untrusted caller or data.
-            ObjectSafetyOptions InterfaceSafetyOptions = 0;
-            pdwSupportedOptions = (int)InterfaceSafetyOptions;
-            pdwEnabledOptions = (int)InterfaceSafetyOptions;
+            pdwSupportedOptions = 0;
+            pdwEnabledOptions = 0;
             return 0;
         }
 
@@ -54,13 +53,13 @@ namespace calraTia
         /// <summary>
         /// Checks version of this library and remote configuration.
         /// </summary>
-        /// <param name="mimVersion">Version inside configuration.</param>
+        /// <param name="minVersion">Version inside configuration.</param>
         /// <exception cref="ResponseException">If version is less then required version.</exception>
         private void _CheckVersion(
-            string mimVersion) {
+            string minVersion) {
             try {
                 Version version = new Version(Com.ComLibVersion);
-                Version configVersion = new Version(mimVersion);
+                Version configVersion = new Version(minVersion);
                 if (version.CompareTo(configVersion) < 0) {
                     // CHYBA:if this library less then version presented in configuration 
                     throw new ResponseException("XVersion002");
@@ -477,7 +476,7 @@ namespace calraTia
         {
             return Comunicate(
                    srvURL, ref srvInput, addFiles, srvCert, processType, srvAut, srvLogin, srvPwd, srvUcer, uidPath, Envelope,
-                   appendIAA, systemID, secSign, secCrypt, regGUI, ucsType, LdapPassword, LdapPasswordHash, (IWin32Window)null, 
+                   appendIAA, systemID, secSign, secCrypt, regGUI, ucsType, LdapPassword, LdapPasswordHash, null, 
                    xsltType, xsltPath, proxyUri, proxyPort, ref ErrCode, ref ErrString);
         }
 
@@ -757,8 +756,7 @@ namespace calraTia
                 // CHYBA:
                 throw new ResponseException("XConf001", new List<string>(new string[]{ configUrl, response.ExT }));
             }
-            T resultConf = new Serializer<T>().DeserializeIgnoreNamespace(response.resp);
-            return resultConf;
+            return new Serializer<T>().DeserializeIgnoreNamespace(response.resp);
         }
 
         private T _FetchConfiguration<T>(string configUrl, string input, string proxyUrl, int proxyPort, string ns) {
@@ -780,8 +778,7 @@ namespace calraTia
             }
 
             try {
-                T resultConf = new Serializer<T>().Deserialize(response.resp, ns);
-                return resultConf;
+                return new Serializer<T>().Deserialize(response.resp, ns);
             } catch (ResponseException) {
                 throw;
             } catch (Exception e) {
@@ -794,20 +791,14 @@ namespace calraTia
             try {
                 XPathNavigator nav = doc.CreateNavigator();
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(nav.NameTable);
-                try {
-                    XPathExpression expr = nav.Compile(xpath);
-                    expr.SetContext(nsmgr);
-                    XPathNodeIterator iterator = nav.Select(expr);
-                    if (iterator.MoveNext()) {
-                        XPathNavigator nav2 = iterator.Current.Clone();
-                        return nav2.Value.Trim();
-                    }
-                } catch {
-                    throw;
+                XPathExpression expr = nav.Compile(xpath);
+                expr.SetContext(nsmgr);
+                XPathNodeIterator iterator = nav.Select(expr);
+                if (iterator.MoveNext()) {
+                    return iterator.Current.Value.Trim();
                 }
-            
             }catch{
-                throw new calraTia.ResponseException("XXP0001");
+                throw new ResponseException("XXP0001");
             }
             return null;
         }

@@ -142,10 +142,9 @@ namespace calraTia
             {
                 if (value != null)
                 {
-                    string ns = null;
                     XmlDocument xDoc = new XmlDocument();
                     xDoc.LoadXml(value);
-                    ns = xDoc.DocumentElement.NamespaceURI;
+                    string ns = xDoc.DocumentElement.NamespaceURI;
 
                     Serializer<AddFiles> ser = new Serializer<AddFiles>();
                     AddFiles = ser.Deserialize(value, ns);

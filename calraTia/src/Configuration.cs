@@ -41,17 +41,17 @@ namespace calraTia
         public Nullable<int> SmtpPort;
 
         /// <summary>
-        /// Zda serializovat atribut {@link #ProxyPort}.
+        /// Zda serializovat atribut <see cref="ProxyPort"/>.
         /// </summary>
-        /// <return>true pokud serializovat.</return>
+        /// <returns>true pokud serializovat.</returns>
         public bool ShouldSerializeProxyPort() {
             return this.ProxyPort.HasValue;
         }
 
         /// <summary>
-        /// Zda serializovat atribut {@link #SmtpPort}.
+        /// Zda serializovat atribut <see cref="SmtpPort"/>.
         /// </summary>
-        /// <return>true pokud serializovat.</return>
+        /// <returns>true pokud serializovat.</returns>
         public bool ShouldSerializeSmtpPort() {
             return this.SmtpPort.HasValue;
         }
@@ -143,9 +143,8 @@ namespace calraTia
 
         public static string configPath(bool incl_file) {
             string envVar      = @"%APPDATA%";
-            string defSettingsDir = string.Empty;
             // jméno adresáře, kde je cesta k uživatelskému nastavení
-            defSettingsDir = Environment.ExpandEnvironmentVariables(envVar);
+            string defSettingsDir = Environment.ExpandEnvironmentVariables(envVar);
             if (defSettingsDir == envVar) {
                 // no path...
                 defSettingsDir = Application.StartupPath;
@@ -168,9 +167,8 @@ namespace calraTia
                 FileName = null;
             }
             string envVar      = @"%APPDATA%";
-            string strUserXMLSettingsDoc = null;
             // jméno adresáře, kde je cesta k uživatelskému nastavení
-            strUserXMLSettingsDoc = Environment.ExpandEnvironmentVariables(envVar);
+            string strUserXMLSettingsDoc = Environment.ExpandEnvironmentVariables(envVar);
             if (strUserXMLSettingsDoc == envVar) {
                 // no path...
                 strUserXMLSettingsDoc = Application.StartupPath + @"\" + FileName;

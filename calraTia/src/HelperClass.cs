@@ -27,18 +27,15 @@ namespace calraTia
 
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
-            int _Ret = (dwOptionSetMask & dwEnabledOptions) == 0 ? 0 : unchecked((int)0x80004005); // S_OK, or E_FAIL: no option is supported
-            return _Ret;
+            return (dwOptionSetMask & dwEnabledOptions) == 0 ? 0 : unchecked((int)0x80004005); // S_OK, or E_FAIL: no option is supported
         }
 
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
-            int _Ret = 0;// S_OK
             // Returns the contents of any file it is given, so it is safe for no untrusted caller or data.
-            ObjectSafetyOptions _Options = 0;
-            pdwSupportedOptions = (int)_Options;
-            pdwEnabledOptions = (int)_Options;
-            return _Ret;
+            pdwSupportedOptions = 0;
+            pdwEnabledOptions = 0;
+            return 0; // S_OK
         }
         
   

@@ -152,7 +152,7 @@ namespace calraTia
 			this.addIdent.TabIndex = 5;
 			this.addIdent.Text = "Přidat novou identitu";
 			this.addIdent.UseVisualStyleBackColor = true;
-			this.addIdent.Click += new System.EventHandler(this.button1_Click);
+			this.addIdent.Click += new System.EventHandler(this.addIdent_Click);
 			// 
 			// editBtn
 			// 
@@ -345,7 +345,7 @@ namespace calraTia
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void button1_Click(object sender, System.EventArgs e)
+		private void addIdent_Click(object sender, System.EventArgs e)
 		{
 			CreateIdentity crid = new CreateIdentity();
 			crid.AddIdentity(this.SystemId, null);

@@ -6,7 +6,6 @@ using System.Xml;
 using EO.Pdf;
 using System.Xml.Xsl;
 using Pds.Crypto;
-using calraTia;
 
 
 
@@ -126,7 +125,7 @@ namespace calraTia
             string location = null;
             _GetXmlParam(xmldoc, "duvodPodpisu", ref reason);
             _GetXmlParam(xmldoc, "mistoPodpisu", ref location);
-            var signerHashAlgorithm = (SigHashAlgorithm)(signatureHashAlgorithm.HasValue ? (int)signatureHashAlgorithm.Value : (int)SigHashAlgorithm.SHA256);
+            var signerHashAlgorithm = signatureHashAlgorithm ?? SigHashAlgorithm.SHA256;
 
             if (xmldoc.GetElementsByTagName("pdfInBase64", "Documents").Count < 1)
             {
@@ -138,7 +137,7 @@ namespace calraTia
                 PdfUtility.IVisibleSignatureHandler visibleSigner = new PdfUtility.VisibleSignatureHandlerV1(-1, 20.0f, 10.0f, false, null, null, noText, null);
                 signer.ModifySignatureAppearance = visibleSigner.VisibleSignature;
                 MemoryStream input = new MemoryStream(pdfContent);
-                MemoryStream output = new MemoryStream((pdfContent.Length + 20000));
+                MemoryStream output = new MemoryStream(pdfContent.Length + 20000);
                 signer.SignPdf(input, output, reason, location, false, Pds.Crypto.PdfSignatureSubFilter.ETSI_CADES_DETACHED);
                 string embedFile = "<eSPI:File fileName=\"soubor\" fileExtension=\"pdf\">" + Convert.ToBase64String(output.ToArray()) + "</eSPI:File>";
 
@@ -244,18 +243,18 @@ namespace calraTia
                                 System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite | System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint,
                                 System.Globalization.CultureInfo.InvariantCulture,
                                 out temp))
-                                sizeX = (float?)temp;
+                                sizeX = temp;
                             break;
                         case "sizeY":
                             if (Single.TryParse(paramNode.InnerText,
                                 System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite | System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint,
                                 System.Globalization.CultureInfo.InvariantCulture,
                                 out temp))
-                                sizeY = (float?)temp;
+                                sizeY = temp;
                             break;
                         case "organizationTextReplace":
-                            XmlAttribute replaceFrom = (XmlAttribute)paramNode.Attributes["from"];
-                            XmlAttribute replaceTo = (XmlAttribute)paramNode.Attributes["to"];
+                            XmlAttribute replaceFrom = paramNode.Attributes["from"];
+                            XmlAttribute replaceTo = paramNode.Attributes["to"];
                             if (replaceFrom != null && replaceTo != null)
                             {
                                 orgTextReplace = new PdfUtility.SignatureTextReplace(replaceFrom.InnerText, replaceTo.InnerText);

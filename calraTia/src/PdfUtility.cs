@@ -352,10 +352,10 @@ namespace calraTia
             {
                 string text = "Dokument je opatřen elektronickým podpisem.";
                 text += "\r\nOsoba: " + GetCertCN(parameters.Certificate.Subject);
-                string cvto = GetCertO(parameters.Certificate.Subject);
+                string organization = GetCertO(parameters.Certificate.Subject);
                 if (_TextReplace != null)
-                    cvto = cvto.Replace(_TextReplace.From, _TextReplace.To);
-                text += "\r\nOrganizace: " + cvto;
+                    organization = organization.Replace(_TextReplace.From, _TextReplace.To);
+                text += "\r\nOrganizace: " + organization;
                 text += "\r\nČíslo certifikátu: " + parameters.Certificate.GetSerialNumberString();
                 text += "\r\nVystavitel certifikátu: " + GetCertCN(parameters.Certificate.Issuer);
                 text += "\r\nDatum a čas: " + parameters.SignDate.ToString("d.M.yyyy HH:mm:sszzz");
@@ -392,7 +392,7 @@ namespace calraTia
                 // A DN without the attribute gives "---" instead of throwing.
                 if (list.Count > 0)
                 {
-                    return (list[0]).ToString();
+                    return list[0].ToString();
                 }
                 return "---";
             }
@@ -405,7 +405,7 @@ namespace calraTia
 
                 if (list.Count > 0)
                 {
-                    return (list[0]).ToString();
+                    return list[0].ToString();
                 }
                 return "---";
             }
@@ -569,8 +569,8 @@ namespace calraTia
             // The new page copies the size and rotation of the current last page.
             Rectangle pagesize = reader.GetPageSizeWithRotation(reader.NumberOfPages);
             Document documentToAdd = new Document(pagesize);
-            MemoryStream ougoingMsPdf = new MemoryStream();
-            PdfWriter.GetInstance(documentToAdd, ougoingMsPdf);
+            MemoryStream outgoingMsPdf = new MemoryStream();
+            PdfWriter.GetInstance(documentToAdd, outgoingMsPdf);
 
             documentToAdd.Open();
             documentToAdd.NewPage();
@@ -589,7 +589,7 @@ namespace calraTia
             documentToAdd.Add(paragraph);
             documentToAdd.Close();
 
-            PdfReader readerWithStampedPage = new PdfReader(ougoingMsPdf.ToArray());
+            PdfReader readerWithStampedPage = new PdfReader(outgoingMsPdf.ToArray());
 
             // Inserting after the last page appends the statement page at the end.
             int documentToAddPageNumber = reader.NumberOfPages + 1;

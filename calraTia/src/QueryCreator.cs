@@ -45,7 +45,6 @@ namespace calraTia
                             // An empty candidate keeps the previous _TempPath. With a null path,
                             // CreateDirectory throws and the loop moves on to the next candidate.
                             if (!string.IsNullOrEmpty(tp)) _TempPath = tp + @"\" + Guid.NewGuid().ToString();
-                            Directory.Exists(_TempPath);
                             Directory.CreateDirectory(_TempPath);
                             if (!Directory.Exists(_TempPath))
                             {
@@ -81,7 +80,7 @@ namespace calraTia
                 if (__Cert == null)
                 {
                     string certHashStr = null;
-                    string RememCertInfo = _VokoRegistry.RememCertInfo; ;// true/false - pokud je certifikát v registrech, False zeptá se
+                    string RememCertInfo = _VokoRegistry.RememCertInfo; // true/false - pokud je certifikát v registrech, False zeptá se
                     // "true" reuses the stored hash and asks only when none is stored.
                     if (RememCertInfo.ToLower() == "true")
                     {
@@ -185,17 +184,17 @@ namespace calraTia
             // True for ARES, CEDR, VOKO, VOKO512 and PDF. It stays false for null and for
             // SHA512HASH, so the confirmation dialog and certificate attributes are tied to
             // certificate-based modes only.
-            _SecSignBool = Conf.SecSign != null ? (Conf.SecSign != null && (Conf.SecSign == SecSign.ARES ||
-                Conf.SecSign == SecSign.CEDR || Conf.SecSign == SecSign.VOKO || Conf.SecSign == SecSign.VOKO512 || Conf.SecSign == SecSign.PDF)) : false;
+            _SecSignBool = Conf.SecSign == SecSign.ARES || Conf.SecSign == SecSign.CEDR || Conf.SecSign == SecSign.VOKO ||
+                Conf.SecSign == SecSign.VOKO512 || Conf.SecSign == SecSign.PDF;
 
             // Any AppendIAA value other than the enum default turns on identity and app-info
             // appending.
-            _AppendIAA = Conf.AppendIAA != null && (Conf.AppendIAA != default(AppendIAA)) ? true : false;
+            _AppendIAA = Conf.AppendIAA != null && Conf.AppendIAA != default(AppendIAA);
 
             // Defaults are written back into Conf, so later readers of the shared configuration
             // see "vOKO" and XSL.
             if (string.IsNullOrEmpty(Conf.SystemID)) Conf.SystemID = Constants.DEFAULT_SYSTEM_ID;
-            if (Conf.ProcessType == null) Conf.ProcessType = calraTia.ProcessType.XSL;
+            if (Conf.ProcessType == null) Conf.ProcessType = ProcessType.XSL;
         }
 
         /// <summary>
@@ -205,7 +204,6 @@ namespace calraTia
         public Response CreateQuery()
         {
             PdfConvertorEO convertor = new PdfConvertorEO();
-            string xml = _XmlDoc.OuterXml;
             try
             {
                 bool identityBased = false;
@@ -233,7 +231,7 @@ namespace calraTia
                 // The PDF is rendered after identity, cleanup and envelope steps. It therefore
                 // reflects the final XML, and it exists before the dialog, which can show
                 // PdfFileName.
-                if (Conf.ProcessType == calraTia.ProcessType.PDF)
+                if (Conf.ProcessType == ProcessType.PDF)
                 {
                     // v tomto bodě je nejlepší udělat pdf konverzi
                     // rozhodování mezi xsl/pdf probíhá v rámci konvertoru
@@ -243,7 +241,7 @@ namespace calraTia
                 // inside it, so nothing gets signed.
                 if (_SecSignBool) _ShowBeforeSign(identityBased);
 
-                if (Conf.ProcessType == calraTia.ProcessType.PDF)
+                if (Conf.ProcessType == ProcessType.PDF)
                 {
                     // nyni teprve se provadi podpisove operace
                     var DoTS = false;
@@ -293,7 +291,6 @@ namespace calraTia
                 // replacement text.
                 throw new ResponseException("X100015", e.Message);
             }
-            xml = _XmlDoc.OuterXml;
             return new Response(_XmlDoc.OuterXml, "0", null);
         }
 
@@ -334,10 +331,9 @@ namespace calraTia
                         if ((Conf.LdapPassword == null || Conf.LdapPassword.Trim().Length < 1) && (Conf.LdapPasswordHash == null || Conf.LdapPasswordHash.Trim().Length < 1))
                         {
                             GetPassword gpass = new GetPassword();
-                            string statusParStr = null;
                             // A return value of 1 from the password dialog is treated as a user
                             // cancel, using the same X111111 code as a cancelled confirmation.
-                            if (gpass.GetPasswordLDAP(statusParStr, ref password, Conf.Owner) == 1) throw new ResponseException("X111111");
+                            if (gpass.GetPasswordLDAP(null, ref password, Conf.Owner) == 1) throw new ResponseException("X111111");
                             if (password == null || password.Trim().Length < 1) throw new ResponseException("X130003");
 
                             Sha512HashSec.GenHash(xmldoc, null, password);
@@ -401,7 +397,7 @@ namespace calraTia
                         true,
                         Conf.XsltType,
                         xslFilePath,
-                        Conf.ProcessType == calraTia.ProcessType.PDF ? PdfFileName : null,
+                        Conf.ProcessType == ProcessType.PDF ? PdfFileName : null,
                         TempPath,
                         Conf.Owner,
                         includeXmlStr: DoIncludeXMLtxt,
@@ -416,7 +412,7 @@ namespace calraTia
                         true,
                         Conf.XsltType,
                         xslFilePath,
-                        Conf.ProcessType == calraTia.ProcessType.PDF ? PdfFileName : null,
+                        Conf.ProcessType == ProcessType.PDF ? PdfFileName : null,
                         TempPath,
                         Conf.Owner,
                         includeXmlStr: DoIncludeXMLtxt);
@@ -631,7 +627,6 @@ namespace calraTia
         {
             try
             {
-                VokoRegistry vokoreg = new VokoRegistry();
                 VokoRegistryIdentity identity = _GetIdentity(Conf.SystemID);
                 if (identity == null) throw new ResponseException("X100010");
 
@@ -639,8 +634,7 @@ namespace calraTia
 
                 //přidá atribut s UID
                 XmlNodeList nodeList = xmldoc.GetElementsByTagName("UIDkey", _VokoNamespace);
-                // The newly prepended UIDkey is not re-queried. If the document had no UIDkey,
-                // nodeList stays empty and nodeList[0] fails, which surfaces as X100009a.
+                // The node list is live, so a UIDkey prepended here is nodeList[0] below.
                 if (nodeList == null || nodeList.Count == 0)
                 {
                     XmlElement newElement = xmldoc.CreateElement("vOKO", "UIDkey", _VokoNamespace);
@@ -659,7 +653,7 @@ namespace calraTia
                     // With certificate signing, the identity's certificate replaces the cached
                     // one, so the document is signed with the certificate whose serial number is
                     // written here.
-                    if (Conf.SecSign != calraTia.SecSign.SHA512HASH)
+                    if (Conf.SecSign != SecSign.SHA512HASH)
                     {
                         X509Certificate2 thiscert = VokoCertificate.GetCertByHash(identity.CertHash, true);
                         _Cert = thiscert;
@@ -717,10 +711,10 @@ namespace calraTia
                                         int pos2 = thiscert.Issuer.IndexOf("O=");
                                         if (pos2 < 0) pos2 = thiscert.Issuer.IndexOf("O =");
 
-                                        string issuer3 = thiscert.Issuer.Remove(0, pos2);
-                                        issuer3 = issuer3.Substring(0, issuer3.IndexOf(","));
-                                        issuer3 = issuer3.Replace("O =", "").Replace("O=", "").Replace("\"", "");
-                                        certnodeValue4 = xmldoc.CreateTextNode(issuer3);
+                                        string organization = thiscert.Issuer.Remove(0, pos2);
+                                        organization = organization.Substring(0, organization.IndexOf(","));
+                                        organization = organization.Replace("O =", "").Replace("O=", "").Replace("\"", "");
+                                        certnodeValue4 = xmldoc.CreateTextNode(organization);
                                     }
                                     catch (Exception)
                                     {
@@ -750,10 +744,10 @@ namespace calraTia
                                         if (pos3 < 0) pos3 = thiscert.Subject.IndexOf("E =");
                                         if (pos3 > -1)
                                         {
-                                            string issuer5 = thiscert.Subject.Remove(0, pos3);
-                                            issuer5 = issuer5.Substring(0, issuer5.IndexOf(","));
-                                            issuer5 = issuer5.Replace("E =", "").Replace("E=", "").Replace("\"", "");
-                                            certnodeValue5 = xmldoc.CreateTextNode(issuer5);
+                                            string email = thiscert.Subject.Remove(0, pos3);
+                                            email = email.Substring(0, email.IndexOf(","));
+                                            email = email.Replace("E =", "").Replace("E=", "").Replace("\"", "");
+                                            certnodeValue5 = xmldoc.CreateTextNode(email);
                                         }
                                         else
                                         {

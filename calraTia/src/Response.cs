@@ -80,14 +80,7 @@ namespace calraTia
         /// <returns>Return true - response is OK.</returns>
         public bool IsOkResponse()
         {
-            if (this.ExC == "0")
-            {
-                return true;
-            }
-            else
-            {
-                return false;
-            }
+            return this.ExC == "0";
         }
 
 

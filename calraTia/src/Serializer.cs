@@ -18,8 +18,7 @@ namespace calraTia
 
         private XmlSerializer GetSerializer(string ns)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), ns);
-            return serializer;
+            return new XmlSerializer(typeof(T), ns);
         }
 
 

@@ -39,10 +39,9 @@ namespace calraTia
         {
             try
             {
-                NetworkCredential network = new NetworkCredential();
                 // A URI with no stored entry returns null, and reading UserName then throws, so
                 // the method returns false.
-                network = SharedComState._CredentialCache.GetCredential(url, "NTLM");
+                NetworkCredential network = SharedComState._CredentialCache.GetCredential(url, "NTLM");
 
                 Login = network.UserName;
                 Password = network.Password;

@@ -28,7 +28,6 @@ namespace calraTia
 
                 foreach (X509Certificate2 cert in collection)
                 {
-                    string serSis = cert.GetSerialNumberString();
                     string certHash = cert.GetCertHashString();
 
                     if (certHash == certHashStr)

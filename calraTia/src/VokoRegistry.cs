@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using calraTia;
 
 namespace calraTia
 {
@@ -94,8 +93,7 @@ namespace calraTia
                     var identityKeys = ident.GetSubKeyNames().Select(keyName => new { keyName, key = ident.OpenSubKey(keyName) });
                     // Each subkey name becomes one identity; an existing systemId key with no subkeys
                     // returns an empty list.
-                    var identities = identityKeys.Select(item => { item.key.Close(); return new VokoRegistryIdentity(systemId, item.keyName); }).ToList();
-                    return identities;
+                    return identityKeys.Select(item => { item.key.Close(); return new VokoRegistryIdentity(systemId, item.keyName); }).ToList();
                 }
             }
             catch

@@ -36,8 +36,7 @@ namespace calraTia
         {
             try
             {
-                RegistryKey register;
-                register = classesRoot.CreateSubKey(registryPath);
+                RegistryKey register = classesRoot.CreateSubKey(registryPath);
 
                 if (value != null)
                 {

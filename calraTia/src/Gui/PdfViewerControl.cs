@@ -97,15 +97,15 @@ namespace calraTia.Gui
 			// so width = 569*842/595 = 805.
 			iTextSharp.text.Rectangle currentPageSize = _PdfReader.GetPageSizeWithRotation(pageNum);
 			float pageAspectRatio = currentPageSize.Width / currentPageSize.Height;
-			float containerAspectRatio = (float)(_PdfPicBox.Width) / (float)(_PdfPicBox.Height);
+			float containerAspectRatio = (float)_PdfPicBox.Width / _PdfPicBox.Height;
 			int width;
 			if (pageAspectRatio > containerAspectRatio)
 			{
-				width = currentPageSize.Width < currentPageSize.Height ? (int)((float)_PdfPicBox.Width * currentPageSize.Height / currentPageSize.Width) : _PdfPicBox.Width;
+				width = currentPageSize.Width < currentPageSize.Height ? (int)(_PdfPicBox.Width * currentPageSize.Height / currentPageSize.Width) : _PdfPicBox.Width;
 			}
 			else
 			{
-				width = currentPageSize.Width < currentPageSize.Height ? _PdfPicBox.Height : (int)((float)_PdfPicBox.Height * currentPageSize.Width / currentPageSize.Height);
+				width = currentPageSize.Width < currentPageSize.Height ? _PdfPicBox.Height : (int)(_PdfPicBox.Height * currentPageSize.Width / currentPageSize.Height);
 			}
 
 			// The 1 MiB capacity is only a starting size; the stream grows as needed.
@@ -154,10 +154,10 @@ namespace calraTia.Gui
 			{
 				_CurrentPageNum = pageNum;
 			}
-			_FirstPageButton.Enabled = _CurrentPageNum > 1 ? true : false;
-			_PrevPageButton.Enabled = _CurrentPageNum > 1 ? true : false;
-			_NextPageButton.Enabled = _CurrentPageNum < _TotalPages ? true : false;
-			_LastPageButton.Enabled = _CurrentPageNum < _TotalPages ? true : false;
+			_FirstPageButton.Enabled = _CurrentPageNum > 1;
+			_PrevPageButton.Enabled = _CurrentPageNum > 1;
+			_NextPageButton.Enabled = _CurrentPageNum < _TotalPages;
+			_LastPageButton.Enabled = _CurrentPageNum < _TotalPages;
 			_PageNumBox.Text = _CurrentPageNum.ToString();
 			this.RenderPage(_CurrentPageNum);
 		}
