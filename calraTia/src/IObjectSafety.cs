@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace calraTia
@@ -18,14 +17,12 @@ namespace calraTia
         /// exceptions.
         /// </summary>
         [PreserveSig]
-        [MethodImplAttribute(MethodImplOptions.PreserveSig)]
         int GetInterfaceSafetyOptions(
             [In] ref Guid riid,
             out int pdwSupportedOptions,
             out int pdwEnabledOptions);
 
         [PreserveSig]
-        [MethodImplAttribute(MethodImplOptions.PreserveSig)]
         int SetInterfaceSafetyOptions(
             [In] ref Guid riid,
             [In] int dwOptionSetMask,

@@ -238,19 +238,19 @@ namespace calraTia
                                 out coordY);
                             break;
                         case "sizeX":
-                            Single temp;
+                            Single size;
                             if (Single.TryParse(paramNode.InnerText,
                                 System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite | System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint,
                                 System.Globalization.CultureInfo.InvariantCulture,
-                                out temp))
-                                sizeX = temp;
+                                out size))
+                                sizeX = size;
                             break;
                         case "sizeY":
                             if (Single.TryParse(paramNode.InnerText,
                                 System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite | System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint,
                                 System.Globalization.CultureInfo.InvariantCulture,
-                                out temp))
-                                sizeY = temp;
+                                out size))
+                                sizeY = size;
                             break;
                         case "organizationTextReplace":
                             XmlAttribute replaceFrom = paramNode.Attributes["from"];
@@ -262,12 +262,12 @@ namespace calraTia
                             break;
                         case "backgroundImage":
                             useDefaultImage = false;
-                            string temp2 = paramNode.InnerText;
-                            if (!String.IsNullOrEmpty(temp2))
+                            string imageBase64 = paramNode.InnerText;
+                            if (!String.IsNullOrEmpty(imageBase64))
                             {
                                 try
                                 {
-                                    SigImage = System.Convert.FromBase64String(temp2);
+                                    SigImage = System.Convert.FromBase64String(imageBase64);
                                 }
                                 catch { }
                             }

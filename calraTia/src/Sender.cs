@@ -266,7 +266,7 @@ namespace calraTia
 
                 // A Proxy-Authenticate header, or "407" anywhere in the message, makes the next
                 // _SetupProxy prompt for proxy credentials.
-                if (pa != null || ex.Message.ToString().IndexOf("407") >= 0)
+                if (pa != null || ex.Message.IndexOf("407") >= 0)
                 {
                     this._ProxyAuthenticate = true;
                 }
