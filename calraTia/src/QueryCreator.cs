@@ -46,10 +46,6 @@ namespace calraTia
                             // CreateDirectory throws and the loop moves on to the next candidate.
                             if (!string.IsNullOrEmpty(tp)) _TempPath = tp + @"\" + Guid.NewGuid().ToString();
                             Directory.CreateDirectory(_TempPath);
-                            if (!Directory.Exists(_TempPath))
-                            {
-                                Directory.CreateDirectory(_TempPath);
-                            }
                             tmpcreated = true;
                             break;
                         }

@@ -90,10 +90,9 @@ namespace calraTia
                 using (var identityRoot = mujklic.OpenSubKey("Identity"))
                 using (var ident = identityRoot.OpenSubKey(systemId))
                 {
-                    var identityKeys = ident.GetSubKeyNames().Select(keyName => new { keyName, key = ident.OpenSubKey(keyName) });
                     // Each subkey name becomes one identity; an existing systemId key with no subkeys
                     // returns an empty list.
-                    return identityKeys.Select(item => { item.key.Close(); return new VokoRegistryIdentity(systemId, item.keyName); }).ToList();
+                    return ident.GetSubKeyNames().Select(keyName => new VokoRegistryIdentity(systemId, keyName)).ToList();
                 }
             }
             catch
